@@ -1,0 +1,14 @@
+namespace GarlaDor
+{
+    /// <summary>
+    /// Holds card details as separate strings.
+    /// </summary>
+    public struct CreditCardData
+    {
+        public string CardNo;
+        public string CardMonth;
+        public string CardYear;
+        public string CardOwner;
+        public string CVC;
+    }
+}

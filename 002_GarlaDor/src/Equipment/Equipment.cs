@@ -1,0 +1,462 @@
+using System;
+using System.IO;
+
+using Xamarin.Forms;
+using Android.OS;
+using System.Json;
+using GarlaDor.BLE;
+
+namespace GarlaDor.Equipment
+{
+    //
+    // Defines a class to hold Information and to access the equipment
+    //
+    public class Equipment
+    {
+        //
+        // Magic word that marks the beginning of a BLE advertisment command packet
+        //
+        public static readonly uint AdvPkgLen = 28u;
+        public static readonly uint AdvPkgMagic = 0x9A7B5C3D;
+        public static readonly uint AdvPkgMagicNew = 0x9A7B5C3E;
+
+        //
+        // Constructor that sets default values
+        //
+        public Equipment()
+        {
+            Name = "Unknown Machine";
+            Price = 0;
+            InfoLoaded = false;
+            InfoLoadedTimestamp = DateTime.Now;
+            Currency = "DKK";
+            MerchantId = "APPDK0000000000";
+            PulseHighTime = 20;
+            PulseLowTime = 10;
+            UnitPulseCount = 1;
+            PulseOpenHatchTime = 0;
+            EquipmentCount = 0;
+        }
+
+        //
+        // A list of picutres to be used in this application
+        //
+        private Int32 _rssi = 50;
+        private BLEAddress _realMAC = new BLEAddress("000000000000");
+        private EquipmentState _state = EquipmentState.Idle;
+        private ImageSource _img = ImageSource.FromResource("Images.Machine.jpg", null);
+        private ImageSource _imgDisabled = ImageSource.FromResource("Images.Machine.jpg", null);
+        private ImageSource _imgOccupied = ImageSource.FromResource("Images.Machine.jpg", null);
+        private ImageSource _imgClosed = ImageSource.FromResource("Images.Machine.jpg", null);
+
+        public ImageSource ImageLittle { get { return _img; } set { _img = value; } }
+        public ImageSource ImageDisabledLittle { get { return _imgDisabled; } set { _imgDisabled = value; } }
+        public ImageSource ImageOccupiedLittle { get { return _imgOccupied; } set { _imgOccupied = value; } }
+        public ImageSource ImageClosedLittle { get { return _imgClosed; } set { _imgClosed = value; } }
+
+        //
+        // Public availbable information
+        //
+        public bool InfoLoaded { get; set; }
+        public bool Connectable { get; set; }
+        public DateTime InfoLoadedTimestamp { get; set; }
+        public int Id { get; set; }
+        public int ClusterId { get; set; }
+        public EquipmentType Type { get; set; }
+        public int PulseHighTime { get; private set; }
+        public int PulseLowTime { get; private set; }
+        public int UnitPulseCount { get; private set; }
+        public int PulseOpenHatchTime { get; private set; }
+        public EquipmentStatus Status{ get; set;}
+        public decimal Fee { get; set; }
+        public decimal UnitPrice { get; set; }
+        public decimal Price { get; set; }
+        public string PriceList { get; set; }
+        public int PaymentMethod { get; set; }
+        public string OwnerName { get; set; }
+        public string Currency { get; set; }
+        public string MerchantId { get; set; }
+        public string PayPalMerchantId { get; set; }
+        public string MobilePayMerchantId { get; set; }
+        public string CreditMerchantId { get; set; }
+        public string YourPayMerchantId { get; set; }
+        public string PayLikeMerchantId { get; set; }
+        public string PayLikeApiKey { get; set; }
+        public string PayLikePublicKey { get; set; }
+        public string[] CreditChargeList { get; private set; }
+        public decimal EquipmentCount { get; set; }
+        public string OpeningTime { get; private set; }
+        public string ClosingTime { get; private set; }
+        public double ServerTimeOffset { get; private set; }
+
+        //
+        // Volatile values set when advertising package is scanned
+        //
+        public Guid Guid { get; set; }
+        public UInt32 LastSessionNo { get; set; } // Needed to determine BLE availability
+        public Int32 Rssi
+        {
+            get
+            {
+                return _rssi;
+            }
+            set
+            {
+                _rssi = value;
+            }
+        }
+
+        public String Name { get; set; }
+        public String Description { get; set; }
+        public BLEAddress RealMAC
+        {
+            get
+            {
+                if (_realMAC != null)
+                    return _realMAC;
+                else
+                    return new BLEAddress();
+            }
+            set
+            {
+                _realMAC = value;
+            }
+        }
+        public EquipmentState State
+        {
+            get
+            {
+                return _state;
+            }
+            set
+            {
+                _state = value;
+            }
+        }
+
+        public Boolean Reservable
+        {
+            get
+            {
+                if (_state == EquipmentState.Idle)
+                    return true;
+                else
+                    return false;
+            }
+        }
+
+        public bool EquipmentOpen
+        {
+            get
+            {
+                // Extract current server time
+                double uptime = SystemClock.UptimeMillis() / 1000;
+                double servertime = (ServerTimeOffset + uptime) % 86400;
+
+                double OpeningSeconds = TimeSpan.Parse(OpeningTime).TotalSeconds;
+                double ClosingSeconds = TimeSpan.Parse(ClosingTime).TotalSeconds;
+
+                if (OpeningSeconds == ClosingSeconds) // 24/7
+                    return true;
+                else
+                    if (OpeningSeconds < ClosingSeconds && servertime >= OpeningSeconds && servertime < ClosingSeconds) // OpeningTime 08:00 and ClosingTime 18:00
+                    return true;
+                else
+                    if (OpeningSeconds > ClosingSeconds &&
+                      (servertime < ClosingSeconds || servertime >= OpeningSeconds)) // OpeningTime 20:00 and ClosingTime 10:00
+                    return true;
+
+                return false;
+            }
+        }
+        public EquipmentState RequestState { get; set; }
+        public UInt64 Key1 { get; set; }
+        public UInt64 Key2 { get; set; }
+
+        // This Json structure should reflect what is stored in the database
+        public bool ParseProperties(string config)
+        {
+            JsonValue obj = JsonObject.Parse(config);
+
+            if (obj["equipments"].Count < 1)
+                return false;
+
+            this.Id = (int)obj["equipments"][0]["Id"];
+            this.ClusterId = (int)obj["equipments"][0]["ClusterId"];
+            this.Type = (EquipmentType)((int)obj["equipments"][0]["Type"]);
+            this.Status = (EquipmentStatus)((int)obj["equipments"][0]["Status"]);
+            this.Name = (string)obj["equipments"][0]["Name"];
+            this.Description = (string)obj["equipments"][0]["Description"];
+
+            // Images
+            string imageUrl = (string)obj["equipments"][0]["Image"];
+            if (string.IsNullOrEmpty(imageUrl) == false && Uri.IsWellFormedUriString(imageUrl, UriKind.Absolute))
+                this.ImageLittle = ImageSource.FromUri(new Uri(imageUrl));
+
+            imageUrl = (string)obj["equipments"][0]["ImageDisabled"];
+            if (string.IsNullOrEmpty(imageUrl) == false)
+            {
+                if (Uri.IsWellFormedUriString(imageUrl, UriKind.Absolute))
+                    this.ImageDisabledLittle = ImageSource.FromUri(new Uri(imageUrl));
+            }
+            else
+                this.ImageDisabledLittle = this.ImageLittle;
+
+            imageUrl = (string)obj["equipments"][0]["ImageOccupied"];
+            if (string.IsNullOrEmpty(imageUrl) == false)
+            {
+                if (Uri.IsWellFormedUriString(imageUrl, UriKind.Absolute))
+                    this.ImageOccupiedLittle = ImageSource.FromUri(new Uri(imageUrl));
+            }
+            else
+                this.ImageOccupiedLittle = this.ImageLittle;
+
+            imageUrl = (string)obj["equipments"][0]["ImageClosed"];
+            if (string.IsNullOrEmpty(imageUrl) == false)
+            {
+                if (Uri.IsWellFormedUriString(imageUrl, UriKind.Absolute))
+                    this.ImageClosedLittle = ImageSource.FromUri(new Uri(imageUrl));
+            }
+            else
+                this.ImageClosedLittle = this.ImageLittle;
+
+            this.PaymentMethod = (int)obj["equipments"][0]["PaymentMethod"];
+            string equipmentConfig = (string)obj["equipments"][0]["Config"];
+            this.ParseConfig(equipmentConfig);
+            decimal price = new decimal((float)obj["equipments"][0]["Price"]);
+            this.PriceList = (string)obj["equipments"][0]["PriceList"];
+            this.Price = price;
+            this.UnitPrice = this.Price;
+
+            this.OwnerName = (string)obj["equipments"][0]["OwnerName"];
+            this.Currency = (string)obj["equipments"][0]["Currency"];
+            this.MerchantId = (string)obj["equipments"][0]["MerchantId"];
+            this.MobilePayMerchantId = (string)obj["equipments"][0]["MobilePayMerchantId"];
+            this.PayPalMerchantId = (string)obj["equipments"][0]["PayPalMerchantId"];
+            this.CreditMerchantId = (string)obj["equipments"][0]["CreditMerchantId"];
+            if (obj["equipments"][0].ContainsKey("YourpayMerchantId") == true)
+                this.YourPayMerchantId = (string)obj["equipments"][0]["YourpayMerchantId"];
+            if (obj["equipments"][0].ContainsKey("PayLikeMerchantId") == true)
+                this.PayLikeMerchantId = (string)obj["equipments"][0]["PayLikeMerchantId"];
+            if (obj["equipments"][0].ContainsKey("PayLikeAppKey") == true)
+                this.PayLikeApiKey = (string)obj["equipments"][0]["PayLikeAppKey"];
+            if (obj["equipments"][0].ContainsKey("PayLikeMerchantKey") == true)
+                this.PayLikePublicKey = (string)obj["equipments"][0]["PayLikeMerchantKey"];
+
+            decimal count = new decimal((float)obj["equipments"][0]["EquipmentCount"]);
+            this.EquipmentCount = count;
+            this.OpeningTime = (string)obj["equipments"][0]["OpeningTime"];
+            this.ClosingTime = (string)obj["equipments"][0]["ClosingTime"];
+            double serverTimeUtc = (double)obj["equipments"][0]["ServerTimeUtc"];
+            double serverTimeUtcOffset = (double)obj["equipments"][0]["ServerTimeUtcOffset"];
+            double uptime = SystemClock.UptimeMillis() / 1000;
+            this.ServerTimeOffset = serverTimeUtc + serverTimeUtcOffset - uptime;
+            return true;
+        }
+
+        public void ParseConfig(string config)
+        {
+            // PLSH=20;PLOH=1
+            foreach (string str in config.Split(';'))
+            {
+                int pos = str.IndexOf('=');
+                if (pos > 0)
+                {
+                    string key = str.Substring(0, pos);
+                    string val = str.Substring(pos + 1);
+                    try
+                    {
+                        switch (key)
+                        {
+                            case "PLSH":
+                                this.PulseHighTime = Int32.Parse(val);
+                                break;
+                            case "PLSL":
+                                this.PulseLowTime = Int32.Parse(val);
+                                break;
+                            case "CRCL":
+                                this.CreditChargeList = val.Split(',');
+                                break;
+                            case "CLKC":
+                                this.UnitPulseCount = Int32.Parse(val);
+                                break;
+                            case "PLOH":
+                                this.PulseOpenHatchTime = Int32.Parse(val);
+                                break;
+                            default:
+                                break;
+                        }
+                    }
+                    catch (Exception) { }
+                }
+
+            }
+        }
+        //
+        // Wrappers for serializing and deserializing data
+        //
+        private byte[] getBytes(Request str)
+        {
+            var ms = new MemoryStream();
+            var bw = new BinaryWriter(ms);
+
+            bw.Write(str.Magic);
+            bw.Write(str.Dst);
+            bw.Write(str.Key1);
+            bw.Write((UInt32)str.Cmd);
+            bw.Write((UInt32)str.iVal);
+            bw.Write(str.Key2);
+
+            return ms.ToArray();
+        }
+
+        private Response fromBytes(byte[] arr)
+        {
+            var str = new Response();
+            var br = new BinaryReader(new MemoryStream(arr));
+
+            str.Magic = br.ReadUInt32();
+            str.Src = br.ReadUInt64();
+            str.Key1 = br.ReadUInt64();
+            str.Sts = (EquipmentState)br.ReadUInt32();
+            str.Key2 = br.ReadUInt64();
+            return str;
+        }
+
+        public byte[] GetStatusRequest()
+        {
+            var r = new Request();
+            byte[] destAddr = new byte[8] { 0, 0, 0, 0, 0, 0, 0, 0 };
+            _realMAC.ToBytes().CopyTo(destAddr, 0);
+
+            r.Magic = AdvPkgMagicNew;
+            r.Dst = BitConverter.ToUInt64(destAddr, 0);
+            r.Cmd = EquipmentCommand.GetStatus;
+            r.iVal = 0;
+            r.Key1 = this.Key1;
+            r.Key2 = this.Key2;
+
+            return getBytes(r);
+        }
+
+        public byte[] GetClickOnceRequest()
+        {
+            var r = new Request();
+            byte[] destAddr = new byte[8] { 0, 0, 0, 0, 0, 0, 0, 0 };
+            _realMAC.ToBytes().CopyTo(destAddr, 0);
+
+            r.Magic = AdvPkgMagicNew;
+            r.Dst = BitConverter.ToUInt64(destAddr, 0);
+            switch (Type)
+            {
+                case EquipmentType.ClickOnce:
+                    r.Cmd = EquipmentCommand.ClickOnce;
+                    r.iVal = PulseHighTime;
+                    break;
+
+                case EquipmentType.ClickOnceTime:
+                    r.Cmd = EquipmentCommand.ClickOnce;
+                    int Value = (int)(Price / UnitPrice);
+                    r.iVal = PulseHighTime * Value;
+                    break;
+
+                case EquipmentType.Feedback:
+                    r.Cmd = EquipmentCommand.ClickFeedback;
+                    r.iVal = PulseHighTime;
+                    break;
+            }
+            r.Key1 = this.Key1;
+            r.Key2 = this.Key2;
+
+            return getBytes(r);
+        }
+
+        public byte[] GetClickMultiRequest()
+        {
+            var r = new Request();
+            byte[] destAddr = new byte[8] { 0, 0, 0, 0, 0, 0, 0, 0 };
+            _realMAC.ToBytes().CopyTo(destAddr, 0);
+
+            r.Magic = AdvPkgMagicNew;
+            r.Dst = BitConverter.ToUInt64(destAddr, 0);
+            r.Cmd = EquipmentCommand.ClickMulti;
+            r.iVal = (int)(Price / UnitPrice) * UnitPulseCount;
+            r.iVal |= (PulseHighTime & 0xFF) << 8;
+            r.iVal |= (PulseLowTime & 0xFF) << 16;
+            r.Key1 = this.Key1;
+            r.Key2 = this.Key2;
+
+            return getBytes(r);
+        }
+
+        public byte[] GetSendMoneyRequest()
+        {
+            Request r = new Request();
+            byte[] destAddr = new byte[8] { 0, 0, 0, 0, 0, 0, 0, 0 };
+            _realMAC.ToBytes().CopyTo(destAddr, 0);
+
+            r.Magic = AdvPkgMagicNew;
+            r.Dst = BitConverter.ToUInt64(destAddr, 0);
+
+            if (Type == EquipmentType.PayMoney)
+                r.Cmd = EquipmentCommand.PayMoney;
+            else
+                r.Cmd = EquipmentCommand.PayWithCoins;
+
+            r.iVal = ((int)this.Price) * 100;
+            r.Key1 = this.Key1;
+            r.Key2 = this.Key2;
+
+            return getBytes(r);
+        }
+
+        public byte[] UnlockEquipmentRequest()
+        {
+            var r = new Request();
+            byte[] destAddr = new byte[8] { 0, 0, 0, 0, 0, 0, 0, 0 };
+            _realMAC.ToBytes().CopyTo(destAddr, 0);
+
+            r.Magic = AdvPkgMagicNew;
+            r.Dst = BitConverter.ToUInt64(destAddr, 0);
+            r.Cmd = EquipmentCommand.ClickOnce;
+            r.iVal = PulseOpenHatchTime;
+            r.Key1 = this.Key1;
+            r.Key2 = this.Key2;
+
+            return getBytes(r);
+        }
+
+        public byte[] GetServiceRequest(UInt32 srcId, UInt32 data)
+        {
+            var r = new Request();
+            byte[] destAddr = new byte[8] { 0, 0, 0, 0, 0, 0, 0, 0 };
+            _realMAC.ToBytes().CopyTo(destAddr, 0);
+
+            r.Magic = AdvPkgMagicNew;
+            r.Dst = BitConverter.ToUInt64(destAddr, 0);
+            r.Cmd = (EquipmentCommand)srcId;
+            r.iVal = (Int32)data;
+            r.Key1 = this.Key1;
+            r.Key2 = this.Key2;
+
+            return getBytes(r);
+        }
+
+        public void ParseStatusResponse(byte[] inBuff)
+        {
+            var r = fromBytes(inBuff);
+            this.State = r.Sts;
+            this.Key1 = r.Key1;
+            this.Key2 = r.Key2;
+        }
+
+        public int ParseServiceResponse(byte[] inBuff)
+        {
+            var r = fromBytes(inBuff);
+            EquipmentState equipmentState = r.Sts;
+            this.Key1 = r.Key1;
+            this.Key2 = r.Key2;
+            return (int)equipmentState;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace GarlaDor
+{
+    /// <summary>
+    /// Codes for error cases.
+    /// </summary>
+    public enum ErrorCodes
+    {
+        Unknown,
+        NotStarted,
+        Other
+    }
+}

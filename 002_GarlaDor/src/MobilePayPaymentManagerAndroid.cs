@@ -1,0 +1,122 @@
+using Android.App;
+using System.Json;
+using GarlaDor.Payment;
+using DK.Zenbenix.Sdk;
+using System;
+using Java.Math;
+using GarlaDor.Equipment;
+
+namespace GarlaDor
+{
+    public class MobilePayPaymentManagerAndroid : Java.Lang.Object, PaymentManager, DK.Zenbenix.Sdk.IResultCallback
+    {
+        private PaymentResultCallback _resCallbak;
+        private static Activity _mainAct;
+        private Equipment.Equipment _eq;
+
+        public MobilePayPaymentManagerAndroid(Activity act)
+        {
+            _mainAct = act;
+            // The SDK starts in sandbox mode. SetMerchant switches to the real merchant, except in
+            // demo mode, where it stays in sandbox.
+            MobilePay.Instance.Init(SandboxMerchantId, Country.Denmark); // Sanbox mode
+         }
+        public void SetMerchant(string merchantId)
+        {
+            if(EquipmentManager.Inst.IsInDemoMode == true)
+            {
+                MobilePay.Instance.Init(SandboxMerchantId, Country.Denmark); // Sandbox mode
+            }
+            else
+            {
+                MobilePay.Instance.Init(merchantId, Country.Denmark);
+            }
+        }
+
+        /// <summary>
+        /// The activity's result handler must match this code to send the wallet's result back to
+        /// this manager.
+        /// </summary>
+        public static int MOBILEPAY_PAYMENT_REQUEST_CODE = 1337;
+        public static string SandboxMerchantId = "APPDK0000000000";
+
+        public bool IsPaymentPossible()
+        {
+            return MobilePay.Instance.IsMobilePayInstalled(_mainAct.ApplicationContext);
+        }
+
+        public void RequestPaymentInstall()
+        {
+            if(!MobilePay.Instance.IsMobilePayInstalled(_mainAct.ApplicationContext))
+            {
+                var intent = MobilePay.Instance.CreateDownloadMobilePayIntent(_mainAct.ApplicationContext);
+                _mainAct.StartActivity(intent);
+            }
+        }
+
+
+        public void PerformPayment(Equipment.Equipment eq, PaymentResultCallback resCallbak)
+        {
+            _eq = eq;
+
+            var payment = new DK.Zenbenix.Sdk.Model.Payment();
+            // The decimal price passes through double, so the BigDecimal carries the binary
+            // expansion of that double, which is not always the exact decimal.
+            payment.ProductPrice = new BigDecimal((double)_eq.Price);
+            // The Guid keeps order IDs unique even for repeated payments on one machine, and the
+            // MAC ties each order to its machine.
+            payment.OrderId = $"{Guid.NewGuid()}-{_eq.RealMAC.ToString()}";
+
+            var paymentIntent = MobilePay.Instance.CreatePaymentIntent(payment);
+            // Results arrive later through the IResultCallback methods. Only the callback from the
+            // most recent payment is kept, and ClearPayment drops it so later results are ignored.
+            _resCallbak = resCallbak;
+
+            _mainAct.StartActivityForResult(paymentIntent, MOBILEPAY_PAYMENT_REQUEST_CODE);
+        }
+
+        public void ClearPayment()
+        {
+            _resCallbak = null;
+        }
+
+
+
+        public void OnCancel(string p0)
+        {
+
+            if (_resCallbak != null)
+                _resCallbak(PaymentResult.Cancelled, "", "", decimal.Zero, "");
+        }
+
+        public void OnFailure(DK.Zenbenix.Sdk.Model.FailureResult p0)
+        {
+            if (_resCallbak != null)
+            {
+                _resCallbak(PaymentResult.Error, p0.OrderId, "", decimal.Zero, $"MP Error Code: {p0.ErrorCode} ({p0.ErrorMessage})");
+                // _eq is the equipment from the latest PerformPayment call.
+                BackendService.LogEvent(SystemEvent.Debug(9001, $"MP Error Code: {p0.ErrorCode} ({p0.ErrorMessage})", p0.OrderId, _eq.Id));
+            }
+
+        }
+
+        public void OnSuccess(DK.Zenbenix.Sdk.Model.SuccessResult p0)
+        {
+            JsonObject paymentDataJson = new JsonObject();
+            paymentDataJson.Add("PaymentType", (int)GarlaDor.Database.Payment.eType.MobilePay);
+            paymentDataJson.Add("Provider", "MobilePay");
+            paymentDataJson.Add("Version", 1);    // inicialni verze poslani
+
+
+            if (_resCallbak != null)
+            {
+                // The amount is always reported as zero. The JSON describes only the payment type,
+                // provider and format version.
+                _resCallbak(PaymentResult.Success, p0.OrderId, p0.TransactionId , decimal.Zero, paymentDataJson.ToString());
+                BackendService.LogEvent(SystemEvent.Debug(9001, $"OK. TID:{p0.TransactionId}", p0.OrderId, _eq.Id));
+            }
+        }
+    }
+
+
+}

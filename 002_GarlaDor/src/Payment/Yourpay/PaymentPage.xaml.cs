@@ -1,0 +1,23 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using GarlaDor.Helpers;
+
+namespace GarlaDor.Payment.Yourpay
+{
+	[XamlCompilation (XamlCompilationOptions.Compile)]
+	public partial class PaymentPage : ContentPage
+	{
+		public PaymentPage ()
+		{
+			InitializeComponent ();
+		}
+
+        void Handle_PayClicked(object sender, System.EventArgs e)
+        {
+            // Closing the page is all "Pay" does; it must be pushed modally.
+            Navigation.PopModalAsync();
+        }
+    }
+}
