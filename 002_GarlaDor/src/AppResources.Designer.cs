@@ -29,7 +29,7 @@ namespace GarlaDor {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("TodoLocalized.Resx.AppResources", typeof(AppResources).GetTypeInfo().Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("GarlaDor.Resources.AppResources", typeof(AppResources).GetTypeInfo().Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
@@ -154,7 +154,7 @@ namespace GarlaDor {
         
         internal static string PayToPlay {
             get {
-                return ResourceManager.GetString("BRILETRO pay", resourceCulture);
+                return ResourceManager.GetString("PayToPlay", resourceCulture);
             }
         }
         

@@ -1,7 +1,6 @@
 using Android.Bluetooth;
 using Android.Bluetooth.LE;
 using Android.Content;
-using Android.Content.PM;
 using GarlaDor.BLE;
 using System;
 using System.Linq;

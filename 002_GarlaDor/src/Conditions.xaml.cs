@@ -9,7 +9,6 @@ using Plugin.BLE.Abstractions.Exceptions;
 using Rg.Plugins.Popup.Services;
 using Plugin.DeviceInfo;
 using Newtonsoft.Json;
-using MobilePay;
 using TinyIoC;
 using Version.Plugin;
 

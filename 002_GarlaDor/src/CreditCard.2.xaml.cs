@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace GarlaDor {
-    [XamlCompilation (XamlCompilationOptions.Compile)]
     public partial class CreditCard : CustomContentPage {
         private StackLayout layoutMain;
         private CustomEntry edCardNo;
@@ -45,7 +44,7 @@ namespace GarlaDor {
         /// Builds the whole page in code instead of loading XAML, so the constructor must call this
         /// before any field below is used; every handler wired here (OnCardNumberChanged,
         /// OnMonthChanged, OnYearChanged, OnCodeChanged, OnOwnerChanged, Handle_cbSaveCardChanged,
-        /// Handle_PayClicked) has to exist on this partial class.
+        /// sliderPayView_Completed) has to exist on this partial class.
         /// </summary>
         private void InitializeComponent () {
             this.SetValue (NavigationPage.HasBackButtonProperty, true);
@@ -289,7 +288,7 @@ namespace GarlaDor {
             };
             // Payment is triggered only by finishing the slide, never by a tap, which helps
             // prevent accidental payments.
-            sliderPayView.SlideCompleted += Handle_PayClicked;
+            sliderPayView.SlideCompleted += sliderPayView_Completed;
 
             // The thumb, track and fill frames share the same color, radius and zero padding so
             // the slider reads as one continuous shape.

@@ -5,7 +5,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using GarlaDor.Resources;
-using Language = GarlaDor.Resources.Language;
 
 namespace GarlaDor
 {
@@ -95,22 +94,6 @@ namespace GarlaDor
                 waitHandle.Set();
 
             
-        }
-
-        /// <summary>
-        /// Luhn checksum over the digits, read from the right. Every second digit from the right is
-        /// doubled, and 9 is subtracted when the double goes past 9. Example: "79927398713" sums to
-        /// 70, so it passes.
-        /// </summary>
-        public static bool LuhnOk(string checkString)
-        {
-            // Subtracting 48 ('0') turns each char into its digit value. A non-digit gives a value
-            // outside 0–9 instead of failing, so CreditNoOk runs first in the pay handler.
-            int sumOfDigits = checkString.Reverse()
-                .Select((e) => e - 48)
-                .Select((thisNum, i) => i % 2 == 0 ? thisNum : ((thisNum = thisNum * 2) <= 9 ? thisNum : thisNum - 9))
-                .Sum();
-            return (sumOfDigits % 10 == 0);
         }
     }
 }

@@ -9,11 +9,10 @@ using GarlaDor.Equipment;
 using GarlaDor.Resources;
 using System.Threading;
 using Xamarin.Essentials;
-using Microsoft.AppCenter.Crashes;
 
 namespace GarlaDor
 {
-    public class CreditCardData
+    public partial struct CreditCardData
     {
         #region private fields
         string orderid = "";
@@ -91,7 +90,7 @@ namespace GarlaDor
                 // returns false.
                 CustomBackButtonAction = async () =>
                 {
-                    _card = null;
+                    _card = default;
                     _dialogOk = false;
                     waitHandle.Set();
                 };

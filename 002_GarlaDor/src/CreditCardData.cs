@@ -3,7 +3,7 @@ namespace GarlaDor
     /// <summary>
     /// Holds card details as separate strings.
     /// </summary>
-    public struct CreditCardData
+    public partial struct CreditCardData
     {
         public string CardNo;
         public string CardMonth;

@@ -41,10 +41,9 @@ namespace GarlaDor
             try
             {
                 // The string is split on commas first, so a list entry can't use a comma as its
-                // decimal mark. Points are turned into commas before decimal.Parse, which reads
-                // the result only under a culture whose decimal separator is a comma. Any entry
+                // decimal mark; entries use "." and are read the same under any culture. Any entry
                 // that fails to parse throws, and the catch turns off the picker.
-                amountList = new List<decimal>(Array.ConvertAll(_eq.PriceList.Split(',').Select(x => x.Replace(".", ",")).ToArray(), decimal.Parse));
+                amountList = new List<decimal>(Array.ConvertAll(_eq.PriceList.Split(','), x => decimal.Parse(x, System.Globalization.CultureInfo.InvariantCulture)));
                 pickerPrice.ItemsSource = amountList;
                 // IndexOf gives -1 when the current price isn't in the list, so the picker falls
                 // back to the first entry.
@@ -92,6 +91,7 @@ namespace GarlaDor
                     // Update price and round to digits, before selection is changed.
                     setEquipmentPrice(amountList[pickerPrice.SelectedIndex]);
                     pickerPrice.SelectedIndex = amountList.IndexOf(_eq.Eq.Price);
+                    if (pickerPrice.SelectedIndex == -1) pickerPrice.SelectedIndex = 0;
                 }
 
                 // Buy equipment

@@ -158,7 +158,7 @@ namespace GarlaDor
                 HasUnevenRows = true,
                 RowHeight = 100,
                 BackgroundColor = ResourceColor("UsrArea"),
-                ItemTemplate = new DataTemplate(LoadDeviceTemplate)
+                ItemTemplate = CreateDeviceTemplate()
             };
             devices.ItemSelected += devices_ItemSelected;
             devices.ItemTapped += devices_ItemTapped;
@@ -198,7 +198,7 @@ namespace GarlaDor
                 Aspect = Aspect.AspectFit,
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
-            locationImage.SetBinding(Image.SourceProperty, "Image");
+            locationImage.SetBinding(Xamarin.Forms.Image.SourceProperty, "Image");
             layoutImage.Children.Add(locationImage);
             detailArea.Children.Add(layoutImage);
 

@@ -1,23 +1,16 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using GarlaDor.ViewModel;
 using SlideOverKit;
 using Xamarin.Forms.Internals;
-using GarlaDor.Behavior;
 using GarlaDor.Resources;
 
 using Xamarin.Essentials;
-using GarlaDor.Model;
 
 using Plugin.BLE;
 using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions.EventArgs;
 using Plugin.BLE.Abstractions;
-using Plugin.BLE.Abstractions.Extensions;
 
-using MobilePayLib;
-using GarlaDor.Messages;
-using GarlaDor.Sections;
 
 
 
@@ -78,7 +71,7 @@ namespace GarlaDor {
                 };
                 image.SetBinding(VisualElement.HeightRequestProperty, "ImageSize");
                 image.SetBinding(VisualElement.WidthRequestProperty, "ImageSize");
-                image.SetBinding(Image.SourceProperty, "Image");
+                image.SetBinding(Xamarin.Forms.Image.SourceProperty, "Image");
                 image.SetBinding(View.MarginProperty, "ImageMarginSize");
                 row.Children.Add(image);
 

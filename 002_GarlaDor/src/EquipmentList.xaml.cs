@@ -96,6 +96,7 @@ namespace GarlaDor
                     // re-aligned to the price the equipment now reports.
                     setEquipmentPrice(amountList[pickerPrice.SelectedIndex]);
                     pickerPrice.SelectedIndex = amountList.IndexOf(SingleEq.Eq.Price);
+                    if (pickerPrice.SelectedIndex == -1) pickerPrice.SelectedIndex = 0;
                 }
 
                 // Ready
@@ -264,12 +265,10 @@ namespace GarlaDor
 
                         try
                         {
-                            // The price list is comma-separated, and each entry has "." swapped
-                            // for "," before Decimal.Parse, so "1.50,2.00" becomes [1,50; 2,00].
-                            // This only parses as intended under a culture that uses a comma as
-                            // the decimal separator; any parse failure lands in the catch and
-                            // turns off price selection.
-                            amountList = new List<decimal>(Array.ConvertAll(SingleEq.PriceList.Split(',').Select(x => x.Replace(".", ",")).ToArray(), Decimal.Parse));
+                            // The price list is comma-separated with "." decimals, so "1.50,2.00"
+                            // becomes [1.50; 2.00] under any culture; any parse failure lands in
+                            // the catch and turns off price selection.
+                            amountList = new List<decimal>(Array.ConvertAll(SingleEq.PriceList.Split(','), x => Decimal.Parse(x, System.Globalization.CultureInfo.InvariantCulture)));
 
                             pickerPrice.ItemsSource = amountList;
                             // IndexOf returns -1 when the current price is not in the list, so the

@@ -18,6 +18,23 @@ namespace GarlaDor
 
         public CultureInfo CI { get; }
 
+        /// <summary>
+        /// The registered Locale, for XAML bindings ({x:Static local:Locale.Inst}, Path=[Key]).
+        /// </summary>
+        public static Locale Inst => TinyIoCContainer.Current.Resolve<Locale>();
+
+        public string this[string key] => Native(key);
+
+        public string alertWarning => Native("alertWarning");
+        public string alertAccept => Native("alertAccept");
+        public string alertCancel => Native("alertCancel");
+        public string alertOk => Native("alertOk");
+        public string alertUpdateFW1 => Native("alertUpdateFW1");
+        public string alertUpdateFW2 => Native("alertUpdateFW2");
+        public string alertUpdateFW3 => Native("alertUpdateFW3");
+        public string alertUpdateFWErr => Native("alertUpdateFWErr");
+        public string alertUpdateFWErrMsg => Native("alertUpdateFWErrMsg");
+
         public Locale()
         {
             // The culture is fixed once at construction; later language changes on the device are

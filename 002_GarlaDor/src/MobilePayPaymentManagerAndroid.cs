@@ -19,17 +19,17 @@ namespace GarlaDor
             _mainAct = act;
             // The SDK starts in sandbox mode. SetMerchant switches to the real merchant, except in
             // demo mode, where it stays in sandbox.
-            MobilePay.Instance.Init(SandboxMerchantId, Country.Denmark); // Sanbox mode
+            ZenbeNix.Instance.Init(SandboxMerchantId, Country.Denmark); // Sanbox mode
          }
         public void SetMerchant(string merchantId)
         {
             if(EquipmentManager.Inst.IsInDemoMode == true)
             {
-                MobilePay.Instance.Init(SandboxMerchantId, Country.Denmark); // Sandbox mode
+                ZenbeNix.Instance.Init(SandboxMerchantId, Country.Denmark); // Sandbox mode
             }
             else
             {
-                MobilePay.Instance.Init(merchantId, Country.Denmark);
+                ZenbeNix.Instance.Init(merchantId, Country.Denmark);
             }
         }
 
@@ -42,14 +42,14 @@ namespace GarlaDor
 
         public bool IsPaymentPossible()
         {
-            return MobilePay.Instance.IsMobilePayInstalled(_mainAct.ApplicationContext);
+            return ZenbeNix.Instance.IsZenbeNixInstalled(_mainAct.ApplicationContext);
         }
 
         public void RequestPaymentInstall()
         {
-            if(!MobilePay.Instance.IsMobilePayInstalled(_mainAct.ApplicationContext))
+            if(!ZenbeNix.Instance.IsZenbeNixInstalled(_mainAct.ApplicationContext))
             {
-                var intent = MobilePay.Instance.CreateDownloadMobilePayIntent(_mainAct.ApplicationContext);
+                var intent = ZenbeNix.Instance.CreateDownloadZenbeNixIntent(_mainAct.ApplicationContext);
                 _mainAct.StartActivity(intent);
             }
         }
@@ -67,7 +67,7 @@ namespace GarlaDor
             // MAC ties each order to its machine.
             payment.OrderId = $"{Guid.NewGuid()}-{_eq.RealMAC.ToString()}";
 
-            var paymentIntent = MobilePay.Instance.CreatePaymentIntent(payment);
+            var paymentIntent = ZenbeNix.Instance.CreatePaymentIntent(payment);
             // Results arrive later through the IResultCallback methods. Only the callback from the
             // most recent payment is kept, and ClearPayment drops it so later results are ignored.
             _resCallbak = resCallbak;
@@ -103,7 +103,7 @@ namespace GarlaDor
         public void OnSuccess(DK.Zenbenix.Sdk.Model.SuccessResult p0)
         {
             JsonObject paymentDataJson = new JsonObject();
-            paymentDataJson.Add("PaymentType", (int)GarlaDor.Database.Payment.eType.MobilePay);
+            paymentDataJson.Add("PaymentType", (int)PaymentType.MobilePay);
             paymentDataJson.Add("Provider", "MobilePay");
             paymentDataJson.Add("Version", 1);    // inicialni verze poslani
 

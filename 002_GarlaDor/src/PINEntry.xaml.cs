@@ -6,6 +6,7 @@ using Xamarin.Forms.Xaml;
 
 using Rg.Plugins.Popup.Services;
 using System.Threading;
+using TinyIoC;
 
 namespace GarlaDor
 {

@@ -277,7 +277,7 @@ namespace GarlaDor
                         PaymentIcon = ImageSource.FromResource("GarlaDor.Images.PaypalFooter.png");
                         SelectedTextVisible = false;
                         break;
-                    // Covers None or any unknown value: no icon and no text.
+                    // Covers Undefined or any unknown value: no icon and no text.
                     default:
                         PaymentIcon = null;
                         SelectedTextVisible = false;
@@ -288,7 +288,7 @@ namespace GarlaDor
 
         /// <summary>
         /// Checks the saved method against the currently offered bits. A method saved earlier that
-        /// is no longer offered, or None, counts as not selected. Sufficient credit always passes.
+        /// is no longer offered, or Undefined, counts as not selected. Sufficient credit always passes.
         /// </summary>
         public bool ValidMethodSelected()
         {
@@ -300,7 +300,7 @@ namespace GarlaDor
 
             SelectedProvider = Settings.GetPaymentMethod();
 
-            if (SelectedProvider == Payment.PaymentProvider.None)
+            if (SelectedProvider == Payment.PaymentProvider.Undefined)
                 return false;
 
             if ((SelectedProvider == Payment.PaymentProvider.Credit) && ((AvalablePaymentMethod & 8) == 0))

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using Plugin.BLE.Abstractions.Extensions;
 using Version.Plugin;
 using GarlaDor.Equipment;
 
@@ -55,6 +54,8 @@ namespace GarlaDor
 
         private void PopulateParNames()
         {
+            foreach (var name in Enum.GetNames(typeof(EquipmentCommand)))
+                piParName.Items.Add(name);
         }
 
         /// <summary>
@@ -132,7 +133,7 @@ namespace GarlaDor
 
             SetBusy(true, "Jumping to Bootloader", "Please wait...", false);
 
-            bool result = await _eq.SetCommand(EquipmentCommand.GOTO_BOOTLOADER, 0);
+            bool result = await _eq.SetCommand(EquipmentCommand.GOTO_BOOTLOADER, 0) > 2;
 
             // The overlay is hidden before the alert, so the dialog is not left under the dimmed
             // background.
@@ -306,7 +307,7 @@ namespace GarlaDor
 
             // The parameter code goes in the top 8 bits and the value in the low bits; for
             // example, code 5 with value 100 gives 0x05000064.
-            bool result = await _eq.SetCommand(EquipmentCommand.WRITE, (UInt32)parCode << 24 | parValue);
+            bool result = await _eq.SetCommand(EquipmentCommand.WRITE, (UInt32)parCode << 24 | parValue) > 2;
 
             SetBusy(false, "", "", false);
 
@@ -325,7 +326,7 @@ namespace GarlaDor
         {
             SetBusy(true, "Flash Programming in progress", "Please wait...", false);
 
-            bool result = await _eq.SetCommand(EquipmentCommand.PERSIST, 0);
+            bool result = await _eq.SetCommand(EquipmentCommand.PERSIST, 0) > 2;
 
             SetBusy(false, "", "", false);
 
@@ -375,7 +376,7 @@ namespace GarlaDor
 
             SetBusy(true, "Rebooting", "Please wait...", false);
 
-            bool result = await _eq.SetCommand(EquipmentCommand.HW_RESET, 0);
+            bool result = await _eq.SetCommand(EquipmentCommand.HW_RESET, 0) > 2;
 
             SetBusy(false, "", "", false);
 

@@ -15,7 +15,7 @@ namespace GarlaDor.Equipment
     /// </summary>
     class BackendService
     {
-        static readonly string BackendHost = "https://www.backend.example";
+        static readonly string BackendHost = Environment.GetEnvironmentVariable("GARLADOR_BACKEND") ?? "https://www.backend.example";
         static string APIKey;
         static string AppId;
         /// <summary>
@@ -378,7 +378,7 @@ namespace GarlaDor.Equipment
                 {
                     // Not awaited, so the retry goes on without waiting for the log post to
                     // finish.
-                    LogEvent(SystemEvent.Debug(SystemEvents.TransactionRegister, $"RegisterTransaction: {ex.Message}", "", eq.Id));
+                    LogEvent(SystemEvent.Debug(SystemEvent.TransactionRegister, $"RegisterTransaction: {ex.Message}", "", eq.Id));
                     Console.WriteLine(".....no connection..." + ex);
                 }
             }
@@ -471,7 +471,7 @@ namespace GarlaDor.Equipment
                     }
                     catch (Exception ex)
                     {
-                        LogEvent(SystemEvent.Debug(SystemEvents.TransactionRegister, $"RegisterCreditTransaction: {ex.Message}", "", eq.Id));
+                        LogEvent(SystemEvent.Debug(SystemEvent.TransactionRegister, $"RegisterCreditTransaction: {ex.Message}", "", eq.Id));
                         Console.WriteLine("Exception..." + ex);
                         return false;
                     }
@@ -575,7 +575,7 @@ namespace GarlaDor.Equipment
             }
             catch (WebException ex)
             {
-                LogEvent(SystemEvent.Debug(SystemEvents.TransactionRegister, $"PerformCreditPayment: {ex.Message}", "", eq.Id));
+                LogEvent(SystemEvent.Debug(SystemEvent.TransactionRegister, $"PerformCreditPayment: {ex.Message}", "", eq.Id));
                 Console.WriteLine(".....no connection..." + ex);
             }
             return false;
@@ -623,6 +623,34 @@ namespace GarlaDor.Equipment
                 Console.WriteLine(string.Format("Unknown error: {0}", e.Message));
             }
             return "";
+        }
+        /// <summary>
+        /// Fetches the firmware image for OADImage.Download: image A (bootloader) or B (application). Returns null
+        /// when the request fails.
+        /// </summary>
+        public static async Task<byte[]> FetchFirmwareImage(bool imgA)
+        {
+            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(BackendHost + "/firmware.php"));
+            httpWebRequest.Method = "GET";
+            httpWebRequest.Headers.Add(AppId);
+            httpWebRequest.Headers.Add(APIKey);
+            httpWebRequest.Headers.Add($"IMAGE: {(imgA ? "A" : "B")}");
+            httpWebRequest.Timeout = 100000;
+            httpWebRequest.KeepAlive = false;
+            try
+            {
+                using (WebResponse response = await httpWebRequest.GetResponseAsync())
+                using (MemoryStream ms = new MemoryStream())
+                {
+                    await response.GetResponseStream().CopyToAsync(ms);
+                    return ms.ToArray();
+                }
+            }
+            catch (WebException ex)
+            {
+                Console.WriteLine(string.Format("Get Backend data error: {0}", ex.Message));
+            }
+            return null;
         }
     }
 

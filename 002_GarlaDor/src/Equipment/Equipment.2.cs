@@ -59,7 +59,15 @@ namespace GarlaDor.Equipment
 	    ClickMulti		,	// * option 5
 	    GetStatus		,	// - no changes and id return state
 	    PayWithCoins	,	// * option 6
-	    ClickFeedback		// * option 7
+	    ClickFeedback	,	// * option 7
+	    GOTO_BOOTLOADER	,	// - service: restart into the bootloader
+	    SERVICE_ON		,	// - service: enter the service menu
+	    SERVICE_OFF		,	// - service: leave the service menu
+	    ALLOW_BL_UPDATE	,	// - service: allow a bootloader image
+	    READ			,	// - service: read parameter
+	    WRITE			,	// - service: write parameter (code << 24 | value)
+	    PERSIST			,	// - service: save parameters to flash
+	    HW_RESET			// - service: restart
     }
 
     public enum EquipmentResponse

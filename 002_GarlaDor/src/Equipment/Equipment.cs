@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using Android.OS;
@@ -44,10 +45,10 @@ namespace GarlaDor.Equipment
         private Int32 _rssi = 50;
         private BLEAddress _realMAC = new BLEAddress("000000000000");
         private EquipmentState _state = EquipmentState.Idle;
-        private ImageSource _img = ImageSource.FromResource("Images.Machine.jpg", null);
-        private ImageSource _imgDisabled = ImageSource.FromResource("Images.Machine.jpg", null);
-        private ImageSource _imgOccupied = ImageSource.FromResource("Images.Machine.jpg", null);
-        private ImageSource _imgClosed = ImageSource.FromResource("Images.Machine.jpg", null);
+        private ImageSource _img = ImageSource.FromResource("GarlaDor.Images.Machine.jpg", typeof(Equipment));
+        private ImageSource _imgDisabled = ImageSource.FromResource("GarlaDor.Images.Machine.jpg", typeof(Equipment));
+        private ImageSource _imgOccupied = ImageSource.FromResource("GarlaDor.Images.Machine.jpg", typeof(Equipment));
+        private ImageSource _imgClosed = ImageSource.FromResource("GarlaDor.Images.Machine.jpg", typeof(Equipment));
 
         public ImageSource ImageLittle { get { return _img; } set { _img = value; } }
         public ImageSource ImageDisabledLittle { get { return _imgDisabled; } set { _imgDisabled = value; } }
@@ -403,7 +404,7 @@ namespace GarlaDor.Equipment
             else
                 r.Cmd = EquipmentCommand.PayWithCoins;
 
-            r.iVal = ((int)this.Price) * 100;
+            r.iVal = (int)(this.Price * 100);
             r.Key1 = this.Key1;
             r.Key2 = this.Key2;
 
@@ -457,6 +458,42 @@ namespace GarlaDor.Equipment
             this.Key1 = r.Key1;
             this.Key2 = r.Key2;
             return (int)equipmentState;
+        }
+
+        //
+        // Service access: connect and check that the firmware speaks this protocol
+        //
+        public async Task<EquipmentProtocol.CONNECT_RESULT> Connect()
+        {
+            if (!await EquipmentManager.Inst.EstablishConnection(this))
+                return EquipmentProtocol.CONNECT_RESULT.NOT_FOUND;
+
+            var response = await BLEManager.Inst.SendReceive(Guid, GetStatusRequest());
+            if (response == null || BitConverter.ToUInt32(response, 0) != AdvPkgMagicNew)
+                return EquipmentProtocol.CONNECT_RESULT.INCOMPAT_FW;
+
+            ParseStatusResponse(response);
+            return EquipmentProtocol.CONNECT_RESULT.SUCCESS;
+        }
+
+        // The equipment's reply number, 0 when there is no connection or no reply
+        public async Task<uint> SetCommand(EquipmentCommand cmd, uint value)
+        {
+            var response = await BLEManager.Inst.SendReceive(Guid, GetServiceRequest((uint)cmd, value));
+            return response == null ? 0 : (uint)ParseServiceResponse(response);
+        }
+
+        // Sends a downloaded image; progress is reported on the main thread
+        public async Task<bool> FirmwareUpdateImage(OADImage.TmpFile file, bool imgA, Action<BLEGattClient.ProgInfo> progress)
+        {
+            Action<BLEGattClient.ProgInfo> report = pi => Device.BeginInvokeOnMainThread(() => progress(pi));
+            var client = BLEManager.Inst.GattClient(Guid);
+            if (client == null)
+            {
+                report(new BLEGattClient.ProgInfo { Message1 = "Update failed", Message2 = "The device is not connected.", ErrorCode = (uint)BLEGattClient.ProgInfo.STATUS.ERR_CONNECTION });
+                return false;
+            }
+            return await client.ProgramImage(File.ReadAllBytes(file.Path), imgA, report);
         }
     }
 }

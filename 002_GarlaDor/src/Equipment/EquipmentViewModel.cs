@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 
 using TinyIoC;
 
-using GarlaDor.Helpers;
 
 namespace GarlaDor.Equipment
 {
@@ -15,7 +14,7 @@ namespace GarlaDor.Equipment
     public class EquipmentViewModel : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
-        public event PropertyChangingEventHandler PropertyChanging;
+        public event System.ComponentModel.PropertyChangingEventHandler PropertyChanging;
 
         public Equipment Eq { get; set; }
         public string Name { get; set; }
@@ -111,7 +110,7 @@ namespace GarlaDor.Equipment
             {
                 return;
             }
-            changing.Invoke(this, new PropertyChangingEventArgs(propertyName));
+            changing.Invoke(this, new System.ComponentModel.PropertyChangingEventArgs(propertyName));
         }
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = "")

@@ -14,6 +14,8 @@ namespace GarlaDor.Equipment
         public const int CreditPayin = 6000;
         [Newtonsoft.Json.JsonIgnoreAttribute]
         public const int CreditPayout = 6001;
+        [Newtonsoft.Json.JsonIgnoreAttribute]
+        public const int TransactionRegister = 6002;
 
         [Newtonsoft.Json.JsonIgnoreAttribute]
         public const int PaymentInit = 6003;

@@ -21,6 +21,7 @@ namespace GarlaDor.Payment
     {
         private static string _publicKey = "";
         private static string _apiKey = "";
+        private static readonly string BaseURL = Environment.GetEnvironmentVariable("GARLADOR_PAYLIKE") ?? "https://api.paylike.io";
 
         private Application _app;
         private Equipment.Equipment _eq;
@@ -44,7 +45,7 @@ namespace GarlaDor.Payment
 
         private async Task<PayLikeResponse> GetTransactionDetails(string transId)
         {
-            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(string.Format("https://api.paylike.io/transactions/{0}", transId)));
+            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(string.Format(BaseURL + "/transactions/{0}", transId)));
             httpWebRequest.ContentType = "application/json";
             httpWebRequest.Method = "GET";
             httpWebRequest.Timeout = 15000;
@@ -75,7 +76,7 @@ namespace GarlaDor.Payment
 
         private async Task<PayLikeResponse> CapturePayment(string transId, decimal amount)
         {
-            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(string.Format("https://api.paylike.io/transactions/{0}/captures", transId)));
+            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(string.Format(BaseURL + "/transactions/{0}/captures", transId)));
             httpWebRequest.ContentType = "application/json";
             httpWebRequest.Method = "POST";
             httpWebRequest.Timeout = 15000;
@@ -116,7 +117,7 @@ namespace GarlaDor.Payment
 
         public async Task<PayLikeResponse> TryToPayExistCard(string cardId, decimal price, string currency, string orderId)
         {
-            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(string.Format("https://api.paylike.io/merchants/{0}/transactions", _merchantId)));
+            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(string.Format(BaseURL + "/merchants/{0}/transactions", _merchantId)));
             httpWebRequest.ContentType = "application/json";
             httpWebRequest.Method = "POST";
             httpWebRequest.Timeout = 15000;
@@ -171,7 +172,7 @@ namespace GarlaDor.Payment
 
         public async Task<PayLikeResponse> TryToPayFromPrevTrans(string transId, decimal price, string currency, string orderId)
         {
-            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(string.Format("https://api.paylike.io/merchants/{0}/transactions", _merchantId)));
+            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(string.Format(BaseURL + "/merchants/{0}/transactions", _merchantId)));
             httpWebRequest.ContentType = "application/json";
             httpWebRequest.Method = "POST";
             httpWebRequest.Timeout = 15000;
@@ -354,6 +355,7 @@ namespace GarlaDor.Payment
                             success = true;
                             testTransaction = resp.TestTransaction;
                         }
+                        else resCallbak?.Invoke(PaymentResult.Error, orderId, transId, decimal.Zero, "");
 
                         if (cardDialog.SaveCard)
                         {
@@ -374,7 +376,7 @@ namespace GarlaDor.Payment
                     return;
                 }
 
-                if (cardDialog.SaveCard && !testTransaction && (!string.IsNullOrEmpty(ccrg) || !string.IsNullOrEmpty(transId)))
+                if (success && cardDialog.SaveCard && !testTransaction && (!string.IsNullOrEmpty(ccrg) || !string.IsNullOrEmpty(transId)))
                 {
                     PINEntry pinEntry = new PINEntry();
                     pinEntry.Message = lang.Native("CreatePINCode");

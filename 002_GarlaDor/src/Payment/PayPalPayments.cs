@@ -6,8 +6,6 @@ using System.Json;
 using System.Threading.Tasks;
 using GarlaDor;
 using GarlaDor.Equipment;
-using GarlaDor.Pages;
-using GarlaDor.Components;
 
 namespace GarlaDor.Payment
 {
@@ -17,7 +15,7 @@ namespace GarlaDor.Payment
         private string _merchantId = "";
         private static readonly string ApproveURL = "https://pay.example/paypalcallback.php?action=approved";
         private static readonly string CancelURL = "https://pay.example/paypalcallback.php?action=cancelled";
-        private static readonly string BaseURL = "https://www.paypal.com";
+        private static readonly string BaseURL = Environment.GetEnvironmentVariable("GARLADOR_PAYPAL") ?? "https://www.paypal.com";
 
 
         public PayPalPayments(Xamarin.Forms.Application app)

@@ -71,6 +71,8 @@ namespace GarlaDor.Payment
         AccessCode = 22,
         //	23	Cash via Portal (also used for payment via Portal/backoffice)	SalesType=98 
         CashCode = 23,
+        //	24	PayPal payment
+        PayPal = 24,
     }
 
     public enum PaymentProvider

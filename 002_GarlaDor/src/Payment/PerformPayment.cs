@@ -6,7 +6,6 @@ using GarlaDor.Equipment;
 using GarlaDor.Resources;
 using GarlaDor.BLE;
 using System.Json;
-using GarlaDor.States;
 using GarlaDor.Message;
 using Microsoft.AppCenter.Analytics;
 using Rg.Plugins.Popup.Extensions;
@@ -392,7 +391,7 @@ namespace GarlaDor.Payment
                 );
             
             }
-            else if (result == PaymentResult.Successfull)
+            else if (result == PaymentResult.Success)
             {
                 Device.BeginInvokeOnMainThread(() => {
                     SetBusy?.Invoke(true, lang.Native("Executing"), lang.Native("PleaseWait"), false);
@@ -631,7 +630,7 @@ namespace GarlaDor.Payment
                 tcsCredit?.SetResult(false);
 
             }
-            else if (result == PaymentResult.Successfull)
+            else if (result == PaymentResult.Success)
             {
                 Device.BeginInvokeOnMainThread(() => {
                     SetBusy?.Invoke(true, lang.Native("Executing"), lang.Native("PleaseWait"), false);

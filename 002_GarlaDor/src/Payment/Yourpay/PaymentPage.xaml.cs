@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using GarlaDor.Helpers;
 
 namespace GarlaDor.Payment.Yourpay
 {

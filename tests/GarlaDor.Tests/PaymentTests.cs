@@ -1,0 +1,201 @@
+using System;
+using System.Linq;
+using System.Threading;
+using GarlaDor.Backend;
+using GarlaDor.Host;
+using Radio;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace GarlaDor.Tests
+{
+    // Paying and starting through the app's screens: credit, top-ups by card and PayPal on the billing stand-ins.
+    public class PaymentTests
+    {
+        const string Washer = "A00000000001";   // "Washer 1", 25 DKK, connectable, hatch pulse 5
+        const string Dryer = "A00000000002";    // "Dryer 2", 15 DKK, started by advertising
+        const string Started = "The machine has started.";
+
+        static string User => Plugin.DeviceInfo.CrossDeviceInfo.Current.Id;
+
+        static decimal Credit(HostRunner host) => host.Backend.State.GetCredit(User, 1);
+
+        // The app with the given credit, no saved card or payment method, billing declining.
+        static HostRunner Start(decimal credit)
+        {
+            foreach (var key in new[] { Settings.DefaultPayment, Settings.CardEnding, Settings.CardData, Settings.CardIssuerBin })
+                Preferences.Remove(key);
+            Billing.PayLikeApproves = Billing.PayPalApproves = false;
+            var host = HostRunner.Start();
+            host.Backend.State.SetCredit(User, 1, credit);
+            return host;
+        }
+
+        // Opens the machine from the list once the list shows it idle (its row then shows the price).
+        static void Open(HostRunner host, string row)
+        {
+            var line = host.WaitFor(row, 20).Split('\n').First(l => l.Contains(": " + row));
+            host.Send("row " + line.Trim().Split(' ', ':')[1]);
+            host.WaitFor("btnContinue");
+            Thread.Sleep(1000);  // the page reads the credit first, as a user sees it
+        }
+
+        static void WaitUntil(Func<bool> condition, double seconds)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < end, "timed out");
+                Thread.Sleep(50);
+            }
+        }
+
+        // Continue with too little credit: account, 50 DKK, then the given method.
+        static void TopUp(HostRunner host, string method)
+        {
+            host.Send("tap btnContinue");
+            if (!Preferences.ContainsKey(Settings.DefaultPayment))
+            {
+                host.WaitFor("layoutAccount");
+                host.Send("tap layoutAccount");
+            }
+            host.WaitFor("Account 50 DKK");
+            host.Send("tap Account 50 DKK");
+            host.WaitFor(method);
+            host.Send("tap " + method);
+        }
+
+        // The top-up's toast says the same as the start's: the start is seen at the backend and the machine.
+        static void WaitForStart(HostRunner host, decimal credit)
+        {
+            WaitUntil(() => Credit(host) == credit && Air.Find(Washer).State == MachineState.Active, 30);
+        }
+
+        // A card top-up of 50 approved by the card form, the card saved behind PIN 1234, then the start.
+        static void TopUpByNewCard(HostRunner host)
+        {
+            TopUp(host, "layoutCredit");
+            host.WaitFor("Create a PIN code", 15);
+            host.Send("enter ed1 1234");
+            host.WaitFor("Repeat the PIN code");
+            host.Send("enter ed1 1234");
+            WaitForStart(host, 25);
+        }
+
+        [Fact]
+        public void ContinueWithEnoughCreditPaysAndStarts()
+        {
+            using (var host = Start(200))
+            {
+                int transactions = host.Backend.State.Transactions.Count;
+                Open(host, "Washer 1 | 25.00 DKK");
+                host.Send("tap btnContinue");
+                host.WaitFor(Started, 30);
+                Assert.Equal(175, Credit(host));
+                Assert.Equal(transactions + 1, host.Backend.State.Transactions.Count);
+                Assert.Equal(MachineState.Active, Air.Find(Washer).State);
+            }
+        }
+
+        [Fact]
+        public void CardTopUpApprovedPaysAndStarts()
+        {
+            using (var host = Start(0))
+            {
+                Billing.PayLikeApproves = true;
+                Open(host, "Washer 1 | 25.00 DKK");
+                TopUpByNewCard(host);
+                Assert.True(Preferences.ContainsKey(Settings.CardData));
+            }
+        }
+
+        [Fact]
+        public void PayPalTopUpApprovedPaysAndStarts()
+        {
+            using (var host = Start(0))
+            {
+                Billing.PayPalApproves = true;
+                Open(host, "Washer 1 | 25.00 DKK");
+                TopUp(host, "imgPaypal");
+                WaitForStart(host, 25);
+            }
+        }
+
+        [Fact]
+        public void DeclinedCardTopUpSpendsNothing()
+        {
+            using (var host = Start(0))
+            {
+                int credits = host.Backend.State.CreditTransactions.Count, transactions = host.Backend.State.Transactions.Count;
+                Open(host, "Washer 1 | 25.00 DKK");
+                TopUp(host, "layoutCredit");
+                host.WaitFor("The payment failed.", 15);
+                Assert.Equal(0, Credit(host));
+                Assert.Equal(credits, host.Backend.State.CreditTransactions.Count);
+                Assert.Equal(transactions, host.Backend.State.Transactions.Count);
+                Assert.Equal(MachineState.Idle, Air.Find(Washer).State);
+            }
+        }
+
+        [Fact]
+        public void SavedCardPaysAfterTheRightPin()
+        {
+            using (var host = Start(0))
+            {
+                Billing.PayLikeApproves = true;
+                Open(host, "Washer 1 | 25.00 DKK");
+                TopUpByNewCard(host);
+                host.Backend.State.SetCredit(User, 1, 0);
+                host.WaitFor("list devices", 15);
+                Open(host, "Washer 1 | 25.00 DKK");
+                TopUp(host, "layoutCredit");
+                host.WaitFor("entry ed1", 15);
+                host.Send("enter ed1 9999");
+                host.WaitFor("2 tries left", 15);
+                host.Send("tap CloseButton");
+                WaitUntil(() => !host.Screen.Contains("-- popup") && host.Screen.Contains("entry ed1"), 10);
+                host.Send("enter ed1 1234");
+                host.WaitFor("== ConfirmPay", 15);
+                host.Send("tap sliderPay");
+                WaitForStart(host, 25);
+            }
+        }
+
+        [Fact]
+        public void StartTheMachineDoesNotAnswerRefunds()
+        {
+            using (var host = Start(200))
+            {
+                int failures = host.Backend.State.Failures.Count;
+                Open(host, "Dryer 2 | 15.00 DKK");
+                Air.SetInRange(Dryer, false);
+                try
+                {
+                    host.Send("tap btnContinue");
+                    host.WaitFor(Started, 15);
+                    Assert.Equal(185, Credit(host));
+                    host.WaitFor("This machine is not supported.", 40);
+                    WaitUntil(() => Credit(host) == 200, 10);
+                    Assert.Equal(failures + 1, host.Backend.State.Failures.Count);
+                }
+                finally
+                {
+                    Air.SetInRange(Dryer, true);
+                }
+            }
+        }
+
+        [Fact]
+        public void UnlockPulsesTheHatchWithoutPaying()
+        {
+            using (var host = Start(200))
+            {
+                Open(host, "Washer 1 | 25.00 DKK");
+                host.Send("tap btnUnlock");
+                WaitUntil(() => Air.Find(Washer).State == MachineState.Active, 15);
+                Assert.Equal(5, Air.Find(Washer).LastValue);
+                Assert.Equal(200, Credit(host));
+            }
+        }
+    }
+}
