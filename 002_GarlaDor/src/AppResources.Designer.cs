@@ -154,7 +154,7 @@ namespace GarlaDor {
         
         internal static string PayToPlay {
             get {
-                return ResourceManager.GetString("PayToPlay", resourceCulture);
+                return ResourceManager.GetString("BRILETRO pay", resourceCulture);
             }
         }
         

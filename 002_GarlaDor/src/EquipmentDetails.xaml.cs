@@ -37,7 +37,7 @@ namespace GarlaDor
             InitializeComponent();
             BindingContext = _eq;
 
-            // Split on comma, replace . with , then convert each string to decimal and store as list.
+            // Split on comma, then convert each string to decimal and store as list.
             try
             {
                 // The string is split on commas first, so a list entry can't use a comma as its

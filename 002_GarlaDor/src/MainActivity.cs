@@ -10,6 +10,7 @@ using Xamarin.Forms.Platform.Android;
 
 namespace GarlaDor
 {
+    [Activity(Label = "GarlaDor", MainLauncher = true)]
     public class MainActivity : FormsAppCompatActivity
     {
         private MobilePayPaymentManagerAndroid _mobilePay;
@@ -22,7 +23,10 @@ namespace GarlaDor
             Xamarin.Forms.Forms.Init(this, bundle);
             TinyIoCContainer.Current.Register<Locale>(new AndroidLocale());
             TinyIoCContainer.Current.Register<IMessage>(new MessageAndroid());
-            BLEManagerDroid.Init(this);
+            // One BLEManager per process: an activity created again (the app relaunched) keeps the one that
+            // scans, advertises and counts the sessions the equipment list was seen in.
+            if (BLE.BLEManager.Inst == null)
+                BLEManagerDroid.Init(this);
             _mobilePay = new MobilePayPaymentManagerAndroid(this);
             PaymentProxy.AddPaymentManager(PaymentProvider.MobilePay, _mobilePay);
 

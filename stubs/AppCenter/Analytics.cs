@@ -1,5 +1,5 @@
 // Stand-in for the Microsoft.AppCenter.Analytics package: tracked events are kept in memory
-// (Analytics.Events) instead of being sent to the service.
+// instead of being sent to the service.
 using System.Collections.Generic;
 
 namespace Microsoft.AppCenter.Analytics
@@ -7,12 +7,6 @@ namespace Microsoft.AppCenter.Analytics
     public static class Analytics
     {
         static readonly List<KeyValuePair<string, IDictionary<string, string>>> _events = new List<KeyValuePair<string, IDictionary<string, string>>>();
-
-        // The events tracked so far, oldest first: name and properties (empty when none were given).
-        public static IReadOnlyList<KeyValuePair<string, IDictionary<string, string>>> Events
-        {
-            get { lock (_events) return _events.ToArray(); }
-        }
 
         public static void TrackEvent(string name, IDictionary<string, string> properties = null)
         {

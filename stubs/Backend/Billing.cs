@@ -122,13 +122,7 @@ namespace GarlaDor.Backend
                 order["id"] = id;
                 order["status"] = "CREATED";
                 lock (payPalOrders) payPalOrders[id] = order;
-                string href = $"{r.Scheme}://{r.Host}{r.PathBase}/paypal";
-                order["links"] = new JsonArray(
-                    new JsonObject { ["rel"] = "self", ["href"] = $"{href}/v2/checkout/orders/{id}" },
-                    new JsonObject { ["rel"] = "approve", ["href"] = $"{href}/checkoutnow?token={id}" },
-                    new JsonObject { ["rel"] = "update", ["href"] = $"{href}/v2/checkout/orders/{id}" },
-                    new JsonObject { ["rel"] = "capture", ["href"] = $"{href}/v2/checkout/orders/{id}/capture" });
-                return Json(new JsonObject { ["id"] = id, ["status"] = "CREATED", ["links"] = order["links"].DeepClone() }, 201);
+                return Json(new JsonObject { ["id"] = id, ["status"] = "CREATED" }, 201);
             });
             JsonObject Order(HttpRequest r, string id)
             {

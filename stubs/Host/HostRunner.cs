@@ -55,6 +55,9 @@ namespace GarlaDor.Host
             foreach (var credit in data["credits"].AsArray())
                 SharedBackend.State.SetCredit(Plugin.DeviceInfo.CrossDeviceInfo.Current.Id, (int)credit["ClusterId"], (decimal)credit["Credit"]);
             Radio.Air.Load(Path.Combine(AppContext.BaseDirectory, "machines.json"));
+            // The machines restart with new keys: the app's list of them starts empty as in a new process,
+            // not with the keys, states and scan sessions of the run before.
+            Equipment.EquipmentManager.Inst = new Equipment.EquipmentManager();
 
             var host = new HostRunner();
             _log.Clear();

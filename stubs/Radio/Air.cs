@@ -24,11 +24,6 @@ namespace Radio
         // A machine in range advertised (machine, manufacturer data); raised on the radio thread
         internal static event Action<Machine, byte[]> Advertised;
 
-        public static IReadOnlyList<Machine> Machines
-        {
-            get { lock (Sync) return _machines.ToList(); }
-        }
-
         // Loads the machines of a data file (a JSON array of {Mac, Type, Connectable, State, ...}), in range
         public static void Load(string path)
         {

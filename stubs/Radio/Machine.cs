@@ -62,7 +62,6 @@ namespace Radio
         // The service button on the machine: SERVICE_ON works only while it is pressed
         public bool ServiceButton { get; set; }
         public int FirmwareVersion { get; set; } = 1;
-        public int BootloaderVersion { get; set; } = 1;
         // The last start command carried out and its value (GATT iVal, or the advertised value byte)
         [JsonIgnore] public int LastCommand { get; private set; }
         [JsonIgnore] public int LastValue { get; private set; }
@@ -198,9 +197,7 @@ namespace Radio
                 result = new[] { _imgStatus };
                 if (_img != null && _imgNext * 16 >= _imgLen && _imgStatus == 0)
                 {
-                    if (_imgType == 'A')
-                        BootloaderVersion = _imgVersion;
-                    else
+                    if (_imgType == 'B')
                         FirmwareVersion = _imgVersion;
                     _restartAfterRead = true;
                 }

@@ -35,9 +35,8 @@ namespace Rg.Plugins.Popup.Contracts
     {
         IReadOnlyList<PopupPage> PopupStack { get; }
 
-        // Raised on the UI thread after a popup was shown or removed.
+        // Raised on the UI thread after a popup was shown.
         event EventHandler<PopupPage> Pushed;
-        event EventHandler<PopupPage> Popped;
 
         Task PushAsync(PopupPage page, bool animate = true);
         Task PopAsync(bool animate = true);
@@ -60,7 +59,6 @@ namespace Rg.Plugins.Popup.Services
         }
 
         public event EventHandler<PopupPage> Pushed;
-        public event EventHandler<PopupPage> Popped;
 
         public Task PushAsync(PopupPage page, bool animate = true)
         {
@@ -136,23 +134,14 @@ namespace Rg.Plugins.Popup.Services
             page.SendDisappearing();
             if (page.Parent == Application.Current)
                 page.Parent = null;
-            Popped?.Invoke(this, page);
         }
     }
 }
 
+// The app's files import this namespace but call none of its extensions.
 namespace Rg.Plugins.Popup.Extensions
 {
     public static class NavigationExtension
     {
-        public static Task PushPopupAsync(this INavigation sender, PopupPage page, bool animate = true)
-        {
-            return PopupNavigation.Instance.PushAsync(page, animate);
-        }
-
-        public static Task PopPopupAsync(this INavigation sender, bool animate = true)
-        {
-            return PopupNavigation.Instance.PopAsync(animate);
-        }
     }
 }

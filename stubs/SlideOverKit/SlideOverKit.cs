@@ -8,9 +8,6 @@ namespace SlideOverKit
     public enum MenuOrientation
     {
         LeftToRight,
-        RightToLeft,
-        TopToBottom,
-        BottomToTop,
     }
 
     public class SlideMenuView : ContentView

@@ -27,6 +27,9 @@ namespace GarlaDor.Tests
         public void BackOnTheCardFormRunsThePagesBackAction()
         {
             Settings.SetPaymentMethod(Payment.PaymentProvider.Credit);
+            // A card saved by an earlier test or run would be asked for its PIN instead of the card form.
+            foreach (var key in new[] { Settings.CardEnding, Settings.CardData, Settings.CardIssuerBin })
+                Xamarin.Essentials.Preferences.Remove(key);
             using (var host = HostRunner.Start())
             {
                 host.Backend.State.SetCredit(CrossDeviceInfo.Current.Id, 1, 10);

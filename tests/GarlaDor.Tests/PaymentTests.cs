@@ -14,7 +14,7 @@ namespace GarlaDor.Tests
     {
         const string Washer = "A00000000001";   // "Washer 1", 25 DKK, connectable, hatch pulse 5
         const string Dryer = "A00000000002";    // "Dryer 2", 15 DKK, started by advertising
-        const string Started = "The machine has started.";
+        const string Started = "[toast] Success";
 
         static string User => Plugin.DeviceInfo.CrossDeviceInfo.Current.Id;
 

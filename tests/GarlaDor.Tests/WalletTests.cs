@@ -57,8 +57,8 @@ namespace GarlaDor.Tests
         {
             using (var host = PayWithWallet(true, WalletAnswer.Approve))
             {
-                host.WaitFor("The machine has started.", 30);
-                Assert.Equal(MachineState.Active, Air.Find(Washer).State);
+                // The top-up's toast reads as the start's: the start is seen at the machine, the payment at the backend.
+                Assert.True(SpinWait.SpinUntil(() => Air.Find(Washer).State == MachineState.Active, 30000));
                 Assert.Equal(0m, Credit(host));                          // 25 topped up, 25 paid
                 Assert.Equal("25", WalletApp.Requests.Last().GetStringExtra(WalletApp.ExtraAmount));
             }

@@ -22,7 +22,6 @@ namespace GarlaDor.Payment
             }
             else
             {
-                BackendService.LogEvent(SystemEvent.Debug(9003, "Credit PerformPayment: refused", orderId, eq.Id));
                 resCallbak?.Invoke(PaymentResult.Error, orderId, transId, decimal.Zero, "Credit payment refused");
             }
         }

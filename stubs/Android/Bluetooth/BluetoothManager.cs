@@ -9,10 +9,8 @@ namespace Android.Bluetooth
 {
     public enum State
     {
-        Off = 10,
         TurningOn = 11,
-        On = 12,
-        TurningOff = 13
+        On = 12
     }
 
     public class BluetoothManager : Java.Lang.Object

@@ -5,7 +5,6 @@ namespace Android.Util
     public class DisplayMetrics : Java.Lang.Object
     {
         public float Density { get; set; } = 2.0f;
-        public float ScaledDensity { get; set; } = 2.0f;
         public int WidthPixels { get; set; } = 1080;
         public int HeightPixels { get; set; } = 1920;
     }

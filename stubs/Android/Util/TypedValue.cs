@@ -5,9 +5,7 @@ namespace Android.Util
 {
     public enum ComplexUnitType
     {
-        Px = 0,
         Dip = 1,
-        Sp = 2,
     }
 
     public class TypedValue : Java.Lang.Object
@@ -16,9 +14,7 @@ namespace Android.Util
         {
             switch (unit)
             {
-                case ComplexUnitType.Px: return value;
                 case ComplexUnitType.Dip: return value * metrics.Density;
-                case ComplexUnitType.Sp: return value * metrics.ScaledDensity;
                 default: throw new ArgumentOutOfRangeException(nameof(unit), unit, null);
             }
         }

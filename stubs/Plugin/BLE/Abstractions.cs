@@ -38,7 +38,6 @@ namespace Plugin.BLE.Abstractions.Contracts
     {
         event EventHandler<DeviceEventArgs> DeviceAdvertised;
         int ScanTimeout { get; set; }
-        bool IsScanning { get; }
         IReadOnlyList<IDevice> ConnectedDevices { get; }
         Task StartScanningForDevicesAsync(CancellationToken cancellationToken = default);
         Task<IDevice> ConnectToKnownDeviceAsync(Guid deviceGuid, CancellationToken cancellationToken = default);
@@ -55,13 +54,11 @@ namespace Plugin.BLE.Abstractions.Contracts
 
     public interface IService
     {
-        Guid Id { get; }
         Task<ICharacteristic> GetCharacteristicAsync(Guid id);
     }
 
     public interface ICharacteristic
     {
-        Guid Id { get; }
         Task<bool> WriteAsync(byte[] data, CancellationToken cancellationToken = default);
         Task<byte[]> ReadAsync(CancellationToken cancellationToken = default);
     }
@@ -81,13 +78,8 @@ namespace Plugin.BLE.Abstractions.Exceptions
 {
     public class DeviceConnectionException : Exception
     {
-        public DeviceConnectionException(Guid deviceId, string deviceName, string message) : base(message)
+        public DeviceConnectionException(string message) : base(message)
         {
-            DeviceId = deviceId;
-            DeviceName = deviceName;
         }
-
-        public Guid DeviceId { get; }
-        public string DeviceName { get; }
     }
 }

@@ -81,7 +81,7 @@ namespace Plugin.BLE
             await Task.Delay(100, cancellationToken);
             var link = Air.Connect(mac);
             if (link == null)
-                throw new DeviceConnectionException(deviceGuid, mac, "Device not reachable");
+                throw new DeviceConnectionException("Device not reachable");
             var dev = DeviceOf(mac);
             dev.Link = link;
             return dev;
@@ -111,8 +111,8 @@ namespace Plugin.BLE
         {
             var link = Link;
             if (link == null || !link.IsAlive)
-                throw new DeviceConnectionException(Id, null, "Not connected");
-            return Task.FromResult<IService>(id == Machine.ServiceId ? new Service(link, id) : null);
+                throw new DeviceConnectionException("Not connected");
+            return Task.FromResult<IService>(id == Machine.ServiceId ? new Service(link) : null);
         }
     }
 
@@ -120,13 +120,10 @@ namespace Plugin.BLE
     {
         private readonly GattLink _link;
 
-        public Service(GattLink link, Guid id)
+        public Service(GattLink link)
         {
             _link = link;
-            Id = id;
         }
-
-        public Guid Id { get; }
 
         public Task<ICharacteristic> GetCharacteristicAsync(Guid id)
         {

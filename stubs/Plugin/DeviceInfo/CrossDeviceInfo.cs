@@ -9,9 +9,6 @@ namespace Plugin.DeviceInfo.Abstractions
     public enum Platform
     {
         Android,
-        iOS,
-        Windows,
-        Unknown,
     }
 
     public interface IDeviceInfo

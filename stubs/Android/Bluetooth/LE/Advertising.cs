@@ -8,43 +8,35 @@ namespace Android.Bluetooth.LE
 {
     public enum AdvertiseMode
     {
-        LowPower,
-        Balanced,
-        LowLatency
+        LowLatency = 2
     }
 
     public enum AdvertiseTx
     {
-        PowerUltraLow,
-        PowerLow,
-        PowerMedium,
-        PowerHigh
+        PowerHigh = 3
     }
 
     public enum AdvertiseFailure
     {
         DataTooLarge = 1,
-        TooManyAdvertisers = 2,
-        AlreadyStarted = 3,
-        InternalError = 4,
-        FeatureUnsupported = 5
+        AlreadyStarted = 3
     }
 
     public class AdvertiseSettings : Java.Lang.Object
     {
         public AdvertiseMode Mode { get; private set; }
-        public bool IsConnectable { get; private set; }
-        public int Timeout { get; private set; }
-        public AdvertiseTx TxPowerLevel { get; private set; }
 
         public class Builder : Java.Lang.Object
         {
             private readonly AdvertiseSettings _s = new AdvertiseSettings();
 
             public Builder SetAdvertiseMode(AdvertiseMode mode) { _s.Mode = mode; return this; }
-            public Builder SetConnectable(bool connectable) { _s.IsConnectable = connectable; return this; }
-            public Builder SetTimeout(int timeoutMillis) { _s.Timeout = timeoutMillis; return this; }
-            public Builder SetTxPowerLevel(AdvertiseTx level) { _s.TxPowerLevel = level; return this; }
+            // The simulated radio has no GATT server on the phone, no range by power and no end of an
+            // advertisement but StopAdvertising: the app's settings (not connectable, high power, no
+            // timeout) are what it does anyway.
+            public Builder SetConnectable(bool connectable) { return this; }
+            public Builder SetTimeout(int timeoutMillis) { return this; }
+            public Builder SetTxPowerLevel(AdvertiseTx level) { return this; }
             public AdvertiseSettings Build() { return _s; }
         }
     }
@@ -52,15 +44,14 @@ namespace Android.Bluetooth.LE
     public class AdvertiseData : Java.Lang.Object
     {
         public IDictionary<int, byte[]> ManufacturerSpecificData { get; } = new Dictionary<int, byte[]>();
-        public bool IncludeDeviceName { get; private set; }
-        public bool IncludeTxPowerLevel { get; private set; }
 
         public class Builder : Java.Lang.Object
         {
             private readonly AdvertiseData _d = new AdvertiseData();
 
-            public Builder SetIncludeDeviceName(bool include) { _d.IncludeDeviceName = include; return this; }
-            public Builder SetIncludeTxPowerLevel(bool include) { _d.IncludeTxPowerLevel = include; return this; }
+            // The advertisement carries the manufacturer record only (the app includes neither).
+            public Builder SetIncludeDeviceName(bool include) { return this; }
+            public Builder SetIncludeTxPowerLevel(bool include) { return this; }
             public Builder AddManufacturerData(int manufacturerId, byte[] data) { _d.ManufacturerSpecificData[manufacturerId] = data; return this; }
             public AdvertiseData Build() { return _d; }
         }

@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Forms.Platform.Android
 {
-    public static partial class WebViewStandIn
+    public static class WebViewStandIn
     {
         // The card the user types into the card form.
         const string CardNumber = "4111111111111111";
@@ -27,13 +27,6 @@ namespace Xamarin.Forms.Platform.Android
 
         // Called by the platform stand-in for every WebView of a page or popup that is shown.
         public static void Attach(Xamarin.Forms.WebView webView)
-        {
-            AttachImpl(webView);
-        }
-
-        static partial void AttachImpl(Xamarin.Forms.WebView webView);
-
-        static partial void AttachImpl(Xamarin.Forms.WebView webView)
         {
             if (!Browsers.TryGetValue(webView, out _))
                 Browsers.Add(webView, new Browser(webView));
