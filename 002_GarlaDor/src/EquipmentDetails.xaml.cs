@@ -91,7 +91,6 @@ namespace GarlaDor
                     // Update price and round to digits, before selection is changed.
                     setEquipmentPrice(amountList[pickerPrice.SelectedIndex]);
                     pickerPrice.SelectedIndex = amountList.IndexOf(_eq.Eq.Price);
-                    if (pickerPrice.SelectedIndex == -1) pickerPrice.SelectedIndex = 0;
                 }
 
                 // Buy equipment

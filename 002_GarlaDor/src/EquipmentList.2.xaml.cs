@@ -94,7 +94,7 @@ namespace GarlaDor
             BLE.BLEManager.Inst.ResumeScanning();
 
             if (SlideMenu.IsShown)
-                HideMenu();
+                ShowMenu();
         }
 
         protected override void OnSizeAllocated(double Width, double Height)

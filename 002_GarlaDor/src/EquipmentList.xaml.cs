@@ -96,7 +96,6 @@ namespace GarlaDor
                     // re-aligned to the price the equipment now reports.
                     setEquipmentPrice(amountList[pickerPrice.SelectedIndex]);
                     pickerPrice.SelectedIndex = amountList.IndexOf(SingleEq.Eq.Price);
-                    if (pickerPrice.SelectedIndex == -1) pickerPrice.SelectedIndex = 0;
                 }
 
                 // Ready

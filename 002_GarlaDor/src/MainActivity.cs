@@ -22,6 +22,7 @@ namespace GarlaDor
             Rg.Plugins.Popup.Popup.Init(this);
             Xamarin.Forms.Forms.Init(this, bundle);
             TinyIoCContainer.Current.Register<Locale>(new AndroidLocale());
+            TinyIoCContainer.Current.Resolve<Locale>().ApplyLocale();
             TinyIoCContainer.Current.Register<IMessage>(new MessageAndroid());
             // One BLEManager per process: an activity created again (the app relaunched) keeps the one that
             // scans, advertises and counts the sessions the equipment list was seen in.

@@ -1,9 +1,11 @@
-// Version check at start: the backend's application record may ask for an update notice.
 using GarlaDor.Equipment;
 using GarlaDor.Resources;
 
 namespace GarlaDor
 {
+    /// <summary>
+    /// Version check at start: the backend's application record may ask for an update notice.
+    /// </summary>
     public static class Version
     {
         public class ApplicationRecord

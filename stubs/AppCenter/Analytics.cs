@@ -1,18 +1,16 @@
-// Stand-in for the Microsoft.AppCenter.Analytics package: tracked events are kept in memory
-// instead of being sent to the service.
+// Stand-in for the Microsoft.AppCenter.Analytics package: a tracked event is written to the trace
+// listeners (System.Diagnostics.Trace) instead of being sent to the service.
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
 
 namespace Microsoft.AppCenter.Analytics
 {
     public static class Analytics
     {
-        static readonly List<KeyValuePair<string, IDictionary<string, string>>> _events = new List<KeyValuePair<string, IDictionary<string, string>>>();
-
         public static void TrackEvent(string name, IDictionary<string, string> properties = null)
         {
-            var copy = new Dictionary<string, string>(properties ?? new Dictionary<string, string>());
-            lock (_events)
-                _events.Add(new KeyValuePair<string, IDictionary<string, string>>(name, copy));
+            Trace.WriteLine(name + string.Concat((properties ?? new Dictionary<string, string>()).Select(p => $" {p.Key}={p.Value}")), "Analytics");
         }
     }
 }

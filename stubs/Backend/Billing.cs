@@ -1,5 +1,5 @@
-// Billing stand-ins of the PayLike, PayPal and Yourpay APIs as PayLikePayment.cs, PayPalPayments.cs and
-// Yourpay/YourpayPayment.cs call them, plus PayLike's card form and PayPal's checkout page for the WebView stand-in.
+// Billing stand-ins of the PayLike and PayPal APIs as PayLikePayment.cs and PayPalPayments.cs call them,
+// plus PayLike's card form and PayPal's checkout page for the WebView stand-in.
 // Each declines or cancels (unpaid) unless a test's own call sets its Approves flag.
 using System;
 using System.Collections.Generic;
@@ -16,7 +16,6 @@ namespace GarlaDor.Backend
     {
         public static bool PayLikeApproves;
         public static bool PayPalApproves;
-        public static bool YourpayApproves;
 
         static int _lastId = 1000;
         static int NextId() => System.Threading.Interlocked.Increment(ref _lastId);
@@ -26,8 +25,6 @@ namespace GarlaDor.Backend
             var payLikeTrans = new Dictionary<string, JsonObject>();
             var payLikeCards = new Dictionary<string, JsonObject>();
             var payPalOrders = new Dictionary<string, JsonObject>();
-            var yourpayPayments = new Dictionary<string, JsonObject>();
-            var yourpayCards = new Dictionary<string, JsonObject>();
             var equipments = state.Data["equipments"].AsObject().Select(e => e.Value);
 
             // PayLike: the api key (Basic ":" + PayLikeAppKey) names the merchant.
@@ -160,56 +157,6 @@ namespace GarlaDor.Backend
                     o["status"] = "COMPLETED";
                 }
                 return Json(new JsonObject { ["id"] = id, ["status"] = "COMPLETED" }, 201);
-            });
-
-            // Yourpay: the master merchant is the one /paymentoptions.php names.
-            bool Master(HttpRequest r) => r.Query["merchantid"] == (string)state.Data["paymentOptions"]["YourpayMasterMerchantId"];
-            JsonObject NewYourpayPayment(JsonObject card)
-            {
-                var p = new JsonObject { ["tid"] = NextId(), ["tid2"] = NextId(), ["timeid"] = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds(), ["card"] = card, ["captured"] = false };
-                lock (yourpayPayments) yourpayPayments[p["tid"].ToString()] = p;
-                return p;
-            }
-            var nack = new JsonObject { ["status"] = "NACK", ["result"] = 0 };
-            app.MapPost("/yourpay/v4/process_payment", (HttpRequest r) =>
-            {
-                string cardNo = r.Query["cardno"];
-                if (!Master(r) || !YourpayApproves || cardNo.Length < 12)
-                    return Json(nack.DeepClone());
-                var card = new JsonObject { ["cardno"] = new string('x', cardNo.Length - 4) + cardNo.Substring(cardNo.Length - 4) };
-                var p = NewYourpayPayment(card);
-                var res = new JsonObject
-                {
-                    ["status"] = "ACK", ["result"] = 1, ["PaymentID"] = p["tid"].ToString(), ["chained"] = (int)p["tid2"],
-                    ["timeid"] = (int)p["timeid"], ["cardno"] = (string)card["cardno"]
-                };
-                if (r.Query["ccrg"] == "1")
-                {
-                    string ccrg = Guid.NewGuid().ToString("N");
-                    lock (yourpayCards) yourpayCards[ccrg] = card;
-                    res["ccrg"] = ccrg;
-                }
-                return Json(res);
-            });
-            app.MapPost("/yourpay/v4/rebilling_customer", (HttpRequest r) =>
-            {
-                JsonObject card;
-                lock (yourpayCards)
-                    if (!Master(r) || !YourpayApproves || !yourpayCards.TryGetValue(r.Query["subscriptioncode"].ToString(), out card))
-                        return Json(nack.DeepClone());
-                var p = NewYourpayPayment(card.DeepClone().AsObject());
-                return Json(new JsonObject { ["result"] = 1, ["tid"] = (int)p["tid"], ["tid2"] = (int)p["tid2"], ["timeid"] = (int)p["timeid"] });
-            });
-            app.MapPost("/yourpay/v4/capture_payment", (HttpRequest r) =>
-            {
-                lock (yourpayPayments)
-                {
-                    if (!Master(r) || !YourpayApproves || !yourpayPayments.TryGetValue(r.Query["paymentid"].ToString(), out var p) ||
-                        (bool)p["captured"] || p["tid2"].ToString() != r.Query["chainedpaymentid"])
-                        return Json(nack.DeepClone());
-                    p["captured"] = true;
-                }
-                return Json(new JsonObject { ["result"] = 1 });
             });
         }
     }

@@ -37,11 +37,12 @@ namespace GarlaDor.Host
                 {
                     if (_backend == null)
                     {
-                        _backend = BackendServer.Start();
+                        string apiKey = Convert.ToHexString(System.Security.Cryptography.RandomNumberGenerator.GetBytes(16));
+                        _backend = BackendServer.Start(apiKey);
+                        Environment.SetEnvironmentVariable("GARLADOR_API_KEY", apiKey);
                         Environment.SetEnvironmentVariable("GARLADOR_BACKEND", _backend.Url);
                         Environment.SetEnvironmentVariable("GARLADOR_PAYLIKE", _backend.Url + "/paylike");
                         Environment.SetEnvironmentVariable("GARLADOR_PAYPAL", _backend.Url + "/paypal");
-                        Environment.SetEnvironmentVariable("GARLADOR_YOURPAY", _backend.Url + "/yourpay");
                     }
                     return _backend;
                 }

@@ -83,6 +83,7 @@ namespace Radio
         {
             _persisted = StartCommands.ToDictionary(c => c, c => RunTime);
             _params = new Dictionary<int, int>(_persisted);
+            _activeUntil = DateTime.Now.AddSeconds(RunTime);   // a machine powered up Active runs its RunTime
             RollKeys();
             return this;
         }

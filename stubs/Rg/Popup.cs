@@ -17,7 +17,7 @@ namespace Rg.Plugins.Popup
         // Must be called by the activity before any popup is shown.
         public static void Init(Android.Content.Context context)
         {
-            Context = context ?? throw new ArgumentNullException(nameof(context));
+            Context = context;
         }
     }
 }
@@ -34,9 +34,6 @@ namespace Rg.Plugins.Popup.Contracts
     public interface IPopupNavigation
     {
         IReadOnlyList<PopupPage> PopupStack { get; }
-
-        // Raised on the UI thread after a popup was shown.
-        event EventHandler<PopupPage> Pushed;
 
         Task PushAsync(PopupPage page, bool animate = true);
         Task PopAsync(bool animate = true);
@@ -58,12 +55,8 @@ namespace Rg.Plugins.Popup.Services
             get { lock (_stack) return _stack.ToArray(); }
         }
 
-        public event EventHandler<PopupPage> Pushed;
-
         public Task PushAsync(PopupPage page, bool animate = true)
         {
-            if (page == null)
-                throw new ArgumentNullException(nameof(page));
             if (Popup.Context == null)
                 throw new InvalidOperationException("Rg.Plugins.Popup.Popup.Init must be called before a popup is shown.");
             return Device.InvokeOnMainThreadAsync(() =>
@@ -77,7 +70,6 @@ namespace Rg.Plugins.Popup.Services
                 if (page.Parent == null)
                     page.Parent = Application.Current;
                 page.SendAppearing();
-                Pushed?.Invoke(this, page);
             });
         }
 
@@ -99,8 +91,6 @@ namespace Rg.Plugins.Popup.Services
 
         public Task RemovePageAsync(PopupPage page, bool animate = true)
         {
-            if (page == null)
-                throw new ArgumentNullException(nameof(page));
             return Device.InvokeOnMainThreadAsync(() =>
             {
                 lock (_stack)

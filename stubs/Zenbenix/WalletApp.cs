@@ -1,6 +1,6 @@
 // Stand-in for the ZenbeNix wallet app on the phone (a billing stand-in). It is not installed, and it
 // cancels every payment, unless a test's own call sets it: WalletApp.Installed = true and
-// WalletApp.Answer = WalletAnswer.Approve / WalletAnswer.Fail (with ErrorCode, ErrorMessage). A payment
+// WalletApp.Answer = WalletAnswer.Approve / WalletAnswer.Fail (answering ErrorCode, ErrorMessage). A payment
 // intent an activity starts for a result is answered on the UI thread through the activity's
 // OnActivityResult, as Android does when the wallet's screen finishes.
 using System;
@@ -23,8 +23,8 @@ namespace Zenbenix.StandIn
 
         public static bool Installed { get; set; }
         public static WalletAnswer Answer { get; set; } = WalletAnswer.Cancel;
-        public static int ErrorCode { get; set; } = 12;
-        public static string ErrorMessage { get; set; } = "Payment rejected";
+        public static int ErrorCode { get; } = 12;
+        public static string ErrorMessage { get; } = "Payment rejected";
 
         /// <summary>The payment intents the wallet received, in order.</summary>
         public static readonly List<Intent> Requests = new List<Intent>();

@@ -33,8 +33,6 @@ namespace Zenbenix.StandIn
         [Register("init", "(Ljava/lang/String;Ldk/zenbenix/sdk/Country;)V", "")]
         public void init(string merchantId, Country country)
         {
-            if (string.IsNullOrEmpty(merchantId) || country == null)
-                throw new ArgumentException("init needs a merchant id and a country");
             this.merchantId = merchantId;
             this.country = country;
         }
@@ -51,8 +49,6 @@ namespace Zenbenix.StandIn
         {
             if (merchantId == null)
                 throw new InvalidOperationException("ZenbeNix.init was not called");
-            if (payment.getProductPrice() == null || string.IsNullOrEmpty(payment.getOrderId()))
-                throw new ArgumentException("a payment needs a product price and an order id");
             return new Intent(WalletApp.PaymentAction)
                 .PutExtra(WalletApp.ExtraMerchantId, merchantId)
                 .PutExtra(WalletApp.ExtraCountry, country.Name)

@@ -38,7 +38,7 @@ namespace GarlaDor.Tests
         }
 
         [Fact]
-        public async Task FetchBackendDataOfKnownAndUnknownMachine()
+        public async Task FetchBackendDataOfKnownAndUnknownMachineAndWithAnotherApiKey()
         {
             var known = await Fetch("A00000000001");
             Assert.True(known.InfoLoaded);
@@ -50,6 +50,20 @@ namespace GarlaDor.Tests
             var unknown = await Fetch("A0000000FFFF");
             Assert.False(unknown.InfoLoaded);
             Assert.Equal("Unknown Machine", unknown.Name);
+
+            // The server refuses a key other than its own.
+            string key = DataSecurity.GetAPIKey();
+            Environment.SetEnvironmentVariable("GARLADOR_API_KEY", "another-key");
+            BackendService.Init();
+            try
+            {
+                Assert.False((await Fetch("A00000000001")).InfoLoaded);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GARLADOR_API_KEY", key);
+                BackendService.Init();
+            }
         }
 
         [Fact]

@@ -10,7 +10,7 @@ using Xunit;
 namespace GarlaDor.Tests
 {
     // Paying and starting through the app's screens: credit, top-ups by card and PayPal on the billing stand-ins.
-    public class PaymentTests
+    public class PaymentTests : IDisposable
     {
         const string Washer = "A00000000001";   // "Washer 1", 25 DKK, connectable, hatch pulse 5
         const string Dryer = "A00000000002";    // "Dryer 2", 15 DKK, started by advertising
@@ -18,14 +18,16 @@ namespace GarlaDor.Tests
 
         static string User => Plugin.DeviceInfo.CrossDeviceInfo.Current.Id;
 
+        // The card and PayPal stand-ins decline again when each test ends.
+        public void Dispose() => Billing.PayLikeApproves = Billing.PayPalApproves = false;
+
         static decimal Credit(HostRunner host) => host.Backend.State.GetCredit(User, 1);
 
-        // The app with the given credit, no saved card or payment method, billing declining.
+        // The app with the given credit, no saved card or payment method.
         static HostRunner Start(decimal credit)
         {
             foreach (var key in new[] { Settings.DefaultPayment, Settings.CardEnding, Settings.CardData, Settings.CardIssuerBin })
                 Preferences.Remove(key);
-            Billing.PayLikeApproves = Billing.PayPalApproves = false;
             var host = HostRunner.Start();
             host.Backend.State.SetCredit(User, 1, credit);
             return host;

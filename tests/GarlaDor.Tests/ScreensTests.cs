@@ -28,6 +28,7 @@ namespace GarlaDor.Tests
 
         static void OpenMenuAndTap(HostRunner host, string name)
         {
+            host.WaitFor("== EquipmentList");   // the page opened before has gone
             host.Send("tap layoutOverflow");
             host.WaitFor("-- menu --");
             host.Send("tap " + name);

@@ -1,9 +1,11 @@
-// Entry with a rounded, coloured background; the corner and colour properties are kept for a
-// platform renderer to draw.
 using Xamarin.Forms;
 
 namespace GarlaDor.Resources
 {
+    /// <summary>
+    /// Entry with a rounded, coloured background; the corner and colour properties are kept for a
+    /// platform renderer to draw.
+    /// </summary>
     public class CustomEntry : Entry
     {
         public static readonly BindableProperty IsCurvedCornersEnabledProperty =

@@ -1,9 +1,11 @@
-// Switch with settable track and thumb colours: on and thumb colour are the Switch's own
-// OnColor and ThumbColor; the off colour is kept for a platform renderer.
 using Xamarin.Forms;
 
 namespace GarlaDor.Resources
 {
+    /// <summary>
+    /// Switch with settable track and thumb colours: on and thumb colour are the Switch's own
+    /// OnColor and ThumbColor; the off colour is kept for a platform renderer.
+    /// </summary>
     public class CustomSwitch : Switch
     {
         public static readonly BindableProperty SwitchOffColorProperty =

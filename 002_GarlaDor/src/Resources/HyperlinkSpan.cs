@@ -1,9 +1,11 @@
-// Underlined link text inside a FormattedString; a tap opens Url.
 using System;
 using Xamarin.Forms;
 
 namespace GarlaDor.Resources
 {
+    /// <summary>
+    /// Underlined link text inside a FormattedString; a tap opens Url.
+    /// </summary>
     public class HyperlinkSpan : Span
     {
         public static readonly BindableProperty UrlProperty =

@@ -1,5 +1,3 @@
-// Alert popup of the app: a popup page on the Rg.Plugins.Popup stack showing a TextInputView;
-// its OK strip closes it.
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
@@ -7,6 +5,10 @@ using Xamarin.Forms;
 
 namespace GarlaDor.Resources
 {
+    /// <summary>
+    /// Alert popup of the app: a popup page on the Rg.Plugins.Popup stack showing a TextInputView;
+    /// its OK strip closes it.
+    /// </summary>
     public class InputAlertDialogBase : PopupPage
     {
         private readonly TaskCompletionSource<bool> _closed = new TaskCompletionSource<bool>();

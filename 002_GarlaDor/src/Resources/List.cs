@@ -1,6 +1,8 @@
-// One entry of TextInputView's selection list.
 namespace GarlaDor.Resources
 {
+    /// <summary>
+    /// One entry of TextInputView's selection list.
+    /// </summary>
     public class List
     {
         public string listText { get; set; }

@@ -270,9 +270,6 @@ namespace Android.Runtime
             switch (type[0]) {
             case 'Z': return v.z;
             case 'I': return v.i;
-            case 'J': return v.j;
-            case 'F': return v.f;
-            case 'D': return v.d;
             default: return target == typeof(IntPtr) ? (object)v.l : Deref(v.l);
             }
         }
@@ -282,8 +279,6 @@ namespace Android.Runtime
             switch (type[0]) {
             case 'Z': return new JValue((bool)value);
             case 'I': return new JValue((int)value);
-            case 'J': return new JValue((long)value);
-            case 'D': return new JValue((double)value);
             default: return new JValue(NewLocalRef(ToJava(value)));
             }
         }
@@ -404,7 +399,7 @@ namespace Android.Runtime
                     values[k] = ToJValue(args[k], parms[k]);
                 fixed (JValue* p = values) {
                     var result = Call(self, IntPtr.Zero, GetMethodID(cls, name, sig), p, out _);
-                    if (!(result is IntPtr h) || ret[0] == 'I' || ret[0] == 'J')
+                    if (!(result is IntPtr h) || ret[0] == 'I')
                         return result;
                     var value = Deref(h);
                     DeleteLocalRef(h);

@@ -4,8 +4,8 @@ namespace Android.Util
 {
     public class DisplayMetrics : Java.Lang.Object
     {
-        public float Density { get; set; } = 2.0f;
-        public int WidthPixels { get; set; } = 1080;
-        public int HeightPixels { get; set; } = 1920;
+        public float Density { get; } = 2.0f;
+        public int WidthPixels { get; } = 1080;
+        public int HeightPixels { get; } = 1920;
     }
 }

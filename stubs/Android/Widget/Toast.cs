@@ -15,29 +15,16 @@ namespace Android.Widget
     {
         readonly string _text;
 
-        Toast(string text, ToastLength duration)
+        Toast(string text)
         {
             _text = text;
-            Duration = duration;
         }
 
-        public ToastLength Duration { get; }
-        public GravityFlags Gravity { get; private set; } = GravityFlags.Bottom | GravityFlags.CenterHorizontal;
-        public int XOffset { get; private set; }
-        public int YOffset { get; private set; }
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
 
-        public static Toast MakeText(Context context, string text, ToastLength duration)
-        {
-            if (context == null)
-                throw new ArgumentNullException(nameof(context));
-            return new Toast(text, duration);
-        }
-
+        // As on Android 11 and later, a text toast is placed by the system: its gravity is not used.
         public void SetGravity(GravityFlags gravity, int xOffset, int yOffset)
         {
-            Gravity = gravity;
-            XOffset = xOffset;
-            YOffset = yOffset;
         }
 
         public void Show()

@@ -1,5 +1,6 @@
-// Stand-in for Mono.Android's Java.Util.Locale: Default is the current culture in Java form
-// (language_COUNTRY, e.g. da_DK; the old codes in/iw/ji for id/he/yi, as Android reports them).
+// Stand-in for Mono.Android's Java.Util.Locale: Default is the phone's language, the process's default
+// culture (else the system's), in Java form (language_COUNTRY, e.g. da_DK; the old codes in/iw/ji for
+// id/he/yi, as Android reports them). A culture the app sets on a thread does not change it.
 using System.Globalization;
 
 namespace Java.Util
@@ -20,7 +21,7 @@ namespace Java.Util
             get
             {
                 string language = "", country = "";
-                foreach (var part in CultureInfo.CurrentCulture.Name.Split('-'))
+                foreach (var part in (CultureInfo.DefaultThreadCurrentCulture ?? CultureInfo.InstalledUICulture).Name.Split('-'))
                 {
                     if (language == "")
                         language = part.ToLowerInvariant();

@@ -23,7 +23,6 @@ namespace GarlaDor.Payment.Yourpay
         private string _merchantId = "";
         private string _masterMerchantId = "";
         private decimal _feeAmont = 0.3M;
-        private static readonly string BaseURL = Environment.GetEnvironmentVariable("GARLADOR_YOURPAY") ?? "https://webservice.yourpay.dk";
 
         public YourpayPayment(Application app) => _app = app;
 
@@ -48,7 +47,7 @@ namespace GarlaDor.Payment.Yourpay
 
         async Task<YourpayResponse> CaptureChainedPayment(string paymentId, decimal amount, string chainedpaymentid, decimal amountchained, string timeid)
         {
-            var webRequest = (HttpWebRequest)WebRequest.Create(new Uri(String.Format(BaseURL + "/v4/capture_payment?merchantid={0}&paymentid={1}&amount={2}&chainedpaymentid={3}&amountchained={4}&timeid={5}&chainedpayment=1", _masterMerchantId, paymentId, (int)(amountchained * 100), chainedpaymentid, (int)((amount - amountchained) * 100), timeid)));
+            var webRequest = (HttpWebRequest)WebRequest.Create(new Uri(String.Format("https://webservice.yourpay.dk/v4/capture_payment?merchantid={0}&paymentid={1}&amount={2}&chainedpaymentid={3}&amountchained={4}&timeid={5}&chainedpayment=1", _masterMerchantId, paymentId, (int)(amountchained * 100), chainedpaymentid, (int)((amount - amountchained) * 100), timeid)));
             webRequest.ContentType = "application/json";
             webRequest.Method = "POST";
             webRequest.Timeout = 15000;
@@ -71,7 +70,7 @@ namespace GarlaDor.Payment.Yourpay
 
         public async Task<YourpayResponse> TryToPayNewCard(decimal price, int currency, string orderId, CreditCardData cardData, bool saveCard)
         {
-            var webRequest=(HttpWebRequest)WebRequest.Create(new Uri(String.Format(BaseURL + "/v4/process_payment?merchantid={0}&orderid={1}&amount={2}&currency={3}&"+
+            var webRequest=(HttpWebRequest)WebRequest.Create(new Uri(String.Format("https://webservice.yourpay.dk/v4/process_payment?merchantid={0}&orderid={1}&amount={2}&currency={3}&"+
                 "cardno={4}&expmonth={5}&expyear={6}&cvc={7}&cardholder={8}&ccrg={9}&autocapture=no&chainedpayment=1&chainedMerchantNumber={10}&chainedamount={11}",
                 _masterMerchantId, orderId, (int)(price * 100),currency, cardData.CardNo, cardData.CardMonth, cardData.CardYear, cardData.CVC, cardData.CardOwner, saveCard ? 1 : 0, 
                 _merchantId, (int)((price-_feeAmont)*100))));
@@ -104,7 +103,7 @@ namespace GarlaDor.Payment.Yourpay
 
         public async Task<YourpayResponse> TryToPayExistCard(string ccrg, decimal price, string currency,string orderId)
         {
-            var webRequest = (HttpWebRequest)WebRequest.Create(new Uri(String.Format(BaseURL + "/v4/rebilling_customer?MerchantID={0}&subscriptioncode={1}&amount={2}&manual_capture=1&alternative_currency={3}&cartid={4}&MerchantID2={5}&amount2={6}", _masterMerchantId, ccrg,(int)(price*100), currency,orderId,_merchantId,(int)((price - _feeAmont) * 100))));
+            var webRequest = (HttpWebRequest)WebRequest.Create(new Uri(String.Format("https://webservice.yourpay.dk/v4/rebilling_customer?MerchantID={0}&subscriptioncode={1}&amount={2}&manual_capture=1&alternative_currency={3}&cartid={4}&MerchantID2={5}&amount2={6}", _masterMerchantId, ccrg,(int)(price*100), currency,orderId,_merchantId,(int)((price - _feeAmont) * 100))));
             webRequest.ContentType = "application/json";
             webRequest.Method = "POST";
             webRequest.Timeout = 15000;
