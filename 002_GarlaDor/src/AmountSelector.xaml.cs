@@ -90,9 +90,9 @@ namespace GarlaDor
                         // Parameter comes back as a boxed Int16, so it must be cast to Int16
                         // exactly; casting straight to int would throw.
                         Int16 _i = (Int16)((TappedEventArgs)e).Parameter;
-                        // Parsing uses the current culture, so a list entry such as "10.50" may
-                        // parse differently or throw depending on the device locale.
-                        Amount = decimal.Parse(_eq.Eq.CreditChargeList[_i]);
+                        // List entries use "." as decimal mark and are read the same under any
+                        // device locale.
+                        Amount = decimal.Parse(_eq.Eq.CreditChargeList[_i], System.Globalization.CultureInfo.InvariantCulture);
                         _dialogOk = true;
                         waitHandle.Set();
                     };
@@ -119,7 +119,7 @@ namespace GarlaDor
                 {
                     // Index i matches the constructor's loop, so labels line up with list entries
                     // only while CreditChargeList keeps the same count and order.
-                    labelButton[i].Text = lang.Native("Account") + string.Format(" {0:N} {1} ", Name,_eq.Eq.Currency);
+                    labelButton[i].Text = lang.Native("Account") + string.Format(" {0:N} {1} ", decimal.Parse(Name, System.Globalization.CultureInfo.InvariantCulture), _eq.Eq.Currency);
                     i++;
                 }
             }

@@ -28,7 +28,7 @@ namespace GarlaDor
                     // The conditions short-circuit in order, so LuhnOk only sees numbers that
                     // passed the format and length checks. Only spaces are stripped, so "4111 1111
                     // 1111 1111" becomes 16 digits.
-                    if (!CreditNoOk(CardNo) || CardNo.Length < 16 || !LuhnOk(CardNo))
+                    if (!CreditNoOk(CardNo) || CardNo.Length < 13 || !LuhnOk(CardNo))
                     {
                         sliderPayView.Reset();
                         InputAlertDialogBase alertDialog = new InputAlertDialogBase(lang.Native("Error"), lang.Native("WrongCardNumberFormat"));

@@ -194,7 +194,7 @@ namespace GarlaDor
         /// </summary>
         async void Handle_PayClicked(object sender, System.EventArgs e)
         {
-            if (String.IsNullOrEmpty(edCardNo.Text) || LuhnOk(edCardNo.Text) == false)
+            if (String.IsNullOrEmpty(edCardNo.Text) || !CreditNoOk(edCardNo.Text) || LuhnOk(edCardNo.Text) == false)
             {
                 edCardNo.BorderWidth = 2.0;
                 edCardNo.BorderColor = Color.Red;
@@ -219,8 +219,8 @@ namespace GarlaDor
                 edMM.BorderWidth = 0.5;
                 edMM.BorderColor = Color.Gray;
             }
-            // The code must parse to a number from 100 to 999 inclusive.
-            if (!Int32.TryParse(edCVV.Text, out int cvv) || cvv < 100 || cvv > 999)
+            // The code is three digits, or four on some cards; a leading zero counts.
+            if (edCVV.Text == null || !Regex.IsMatch(edCVV.Text, "^[0-9]{3,4}$"))
             {
                 edCVV.BorderWidth = 2.0;
                 edCVV.BorderColor = Color.Red;

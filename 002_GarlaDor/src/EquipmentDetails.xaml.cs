@@ -91,6 +91,10 @@ namespace GarlaDor
                     // Update price and round to digits, before selection is changed.
                     setEquipmentPrice(amountList[pickerPrice.SelectedIndex]);
                     pickerPrice.SelectedIndex = amountList.IndexOf(_eq.Eq.Price);
+                    if (pickerPrice.SelectedIndex == -1)
+                    {
+                        pickerPrice.SelectedIndex = 0;
+                    }
                 }
 
                 // Buy equipment
@@ -116,8 +120,8 @@ namespace GarlaDor
             TapGestureRecognizer tgcs = new TapGestureRecognizer();
             tgcs.Tapped += async (s, e) =>
             {
-                // Unlock equipment without money
-                if (EquipmentReady() && _eq.Eq.Connectable)
+                // Unlock equipment without money, also outside the opening hours
+                if (_eq.Eq.Status == Equipment.EquipmentStatus.Enabled && _eq.Eq.Connectable)
                 {
                     SetBusy(true, lang.Native("ConnectingToEquipment"), lang.Native("PleaseWait"), _eq.Eq.Connectable);
                     if (await Equipment.EquipmentManager.Inst.EstablishConnection(_eq.Eq))
@@ -128,13 +132,18 @@ namespace GarlaDor
                             await Equipment.EquipmentManager.Inst.UnlockEquipment(_eq.Eq);
                             Equipment.EquipmentManager.Inst.CloseConnection(_eq.Eq);
                             // This wait comes after closing the connection and before leaving the
-                            // page. If the connection or status check fails, the busy overlay
-                            // stays up.
+                            // page.
                             await System.Threading.Tasks.Task.Delay(4000);
                             SetBusy(false, "", "", false);
                             GoBack();
                         }
+                        else
+                        {
+                            Equipment.EquipmentManager.Inst.CloseConnection(_eq.Eq);
+                            SetBusy(false, "", "", false);
+                        }
                     }
+                    else SetBusy(false, "", "", false);
                 }
             };
             btnUnlock.GestureRecognizers.Add(tgcs);

@@ -96,6 +96,7 @@ namespace GarlaDor
                     // re-aligned to the price the equipment now reports.
                     setEquipmentPrice(amountList[pickerPrice.SelectedIndex]);
                     pickerPrice.SelectedIndex = amountList.IndexOf(SingleEq.Eq.Price);
+                    if (pickerPrice.SelectedIndex == -1) pickerPrice.SelectedIndex = 0;
                 }
 
                 // Ready
@@ -134,7 +135,9 @@ namespace GarlaDor
             TapGestureRecognizer unlockTapped = new TapGestureRecognizer();
             unlockTapped.Tapped += async (s, e) =>
             {
-                if (EquipmentReady())
+                // A closed machine can still be unlocked: the button is shown outside the opening
+                // hours too.
+                if (EquipmentReady() || (EquipmentAvailable && !SingleEq.Eq.EquipmentOpen))
                 {
                     if (SingleEq.Eq.Connectable)
                     {
@@ -155,6 +158,15 @@ namespace GarlaDor
                                 await Task.Delay(4000);
                                 SetBusy(false, "", "", false);
                             }
+                            else
+                            {
+                                EquipmentManager.Inst.CloseConnection(SingleEq.Eq);
+                                SetBusy(false, "", "", false);
+                            }
+                        }
+                        else
+                        {
+                            SetBusy(false, "", "", false);
                         }
                     }
                 }
@@ -428,11 +440,11 @@ namespace GarlaDor
             // animate busy indicator while blueooth is scanning
             if (_scanCounter++ % 5 == 0)
             {
-                IsBusy = true;
+                Device.BeginInvokeOnMainThread(() => IsBusy = true);
             }
             else if (_scanCounter % 5 == 3)
             {
-                IsBusy = false;
+                Device.BeginInvokeOnMainThread(() => IsBusy = false);
             }
 
             // Timer events arrive off the UI thread, while RefreshDeviceList changes views, so it

@@ -60,9 +60,8 @@ namespace GarlaDor
             _eq = eq;
 
             var payment = new DK.Zenbenix.Sdk.Model.Payment();
-            // The decimal price passes through double, so the BigDecimal carries the binary
-            // expansion of that double, which is not always the exact decimal.
-            payment.ProductPrice = new BigDecimal((double)_eq.Price);
+            // The decimal price is handed on as text, so the BigDecimal carries it exactly.
+            payment.ProductPrice = new BigDecimal(_eq.Price.ToString(System.Globalization.CultureInfo.InvariantCulture));
             // The Guid keeps order IDs unique even for repeated payments on one machine, and the
             // MAC ties each order to its machine.
             payment.OrderId = $"{Guid.NewGuid()}-{_eq.RealMAC.ToString()}";

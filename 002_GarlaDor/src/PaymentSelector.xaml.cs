@@ -14,9 +14,8 @@ namespace GarlaDor
 
         private ContentPage page;
         /// <summary>
-        /// AutoReset lets exactly one waiter through per Set and then re-arms. That way each
-        /// ShowModal call waits for a fresh choice, while a Set made with no waiter pending stays
-        /// latched for the next wait.
+        /// AutoReset lets exactly one waiter through per Set and then re-arms. ShowModal resets it
+        /// first, so a Set left over from an extra tap does not end the next wait.
         /// </summary>
         private System.Threading.EventWaitHandle waitHandle = new System.Threading.EventWaitHandle(false, System.Threading.EventResetMode.AutoReset);
 
@@ -372,6 +371,7 @@ namespace GarlaDor
 
         public async Task<bool> ShowModal()
         {
+            waitHandle.Reset();
             await page.Navigation.PushAsync(this);
 
             // Blocks a thread-pool thread, not the UI thread, until a tap handler or the

@@ -25,9 +25,9 @@ namespace GarlaDor
 
         private async void btnRegister_Clicked(object sender, EventArgs e)
         {
-            // Nothing here disables the button or catches errors, so a repeated tap sends another
-            // request, and a failing call ends the handler before the toast and the navigation
-            // back.
+            // The button is disabled at once, so a repeated tap sends no second request and does
+            // not pop the page twice.
+            btnRegister.IsEnabled = false;
             await BackendService.RegisterEquipment(_eq.Eq.RealMAC.ToString(), tbDesc.Text);
 
             XFToast.LongMessage("Registration is sent and will be processed within a few days.");

@@ -359,6 +359,7 @@ namespace GarlaDor
             // final message is shown. The device restarts into the new image.
             if (pi.Status == (uint)BLE.BLEGattClient.ProgInfo.STATUS.DONE)
             {
+                SetBusy(false, "", "", false);
                 lblStatus.Text = "Disconnected";
                 GarlaDor.BLE.BLEManager.Inst.Disconnect(_eq.Guid);
                 await DisplayAlert("Information", pi.Message2, "Ok");

@@ -92,7 +92,7 @@ namespace GarlaDor
                 switch (val)
                 {
                     case "English":
-                        return "en-UK";
+                        return "en-GB";
                     case "Dansk":
                         return "da-DK";
                     default:

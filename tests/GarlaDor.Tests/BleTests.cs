@@ -205,6 +205,7 @@ namespace GarlaDor.Tests
                 Answer(host, "The device restarts with the new firmware.");
                 Assert.Equal(5, Air.Find(Washer).FirmwareVersion);
                 host.WaitFor("lblStatus: Disconnected", 10);
+                Assert.DoesNotContain("busy", host.Screen);
             }
         }
 

@@ -37,8 +37,8 @@ namespace GarlaDor.Tests
                 host.Send("row " + row.Trim().Split(' ', ':')[1]);
                 host.WaitFor("Account 10 DKK");
                 host.Send("tap btnContinue");
-                host.WaitFor("Account 50 DKK");
-                host.Send("tap Account 50 DKK");
+                host.WaitFor("Account 50.00 DKK");
+                host.Send("tap Account 50.00 DKK");
                 host.WaitFor("layoutCredit");
                 host.Send("tap layoutCredit");
                 host.WaitFor("== PayLikePopup", 15);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using GarlaDor.Backend;
@@ -52,8 +53,8 @@ namespace GarlaDor.Tests
             }
         }
 
-        // Continue with too little credit: account, 50 DKK, then the given method.
-        static void TopUp(HostRunner host, string method)
+        // Continue with too little credit: account, the amount (50 DKK), then the given method.
+        static void TopUp(HostRunner host, string method, string amount = "Account 50.00 DKK")
         {
             host.Send("tap btnContinue");
             if (!Preferences.ContainsKey(Settings.DefaultPayment))
@@ -61,8 +62,8 @@ namespace GarlaDor.Tests
                 host.WaitFor("layoutAccount");
                 host.Send("tap layoutAccount");
             }
-            host.WaitFor("Account 50 DKK");
-            host.Send("tap Account 50 DKK");
+            host.WaitFor(amount);
+            host.Send("tap " + amount);
             host.WaitFor(method);
             host.Send("tap " + method);
         }
@@ -120,6 +121,46 @@ namespace GarlaDor.Tests
                 Open(host, "Washer 1 | 25.00 DKK");
                 TopUp(host, "imgPaypal");
                 WaitForStart(host, 25);
+            }
+        }
+
+        // The top-up amounts are written with a decimal point: read alike under a locale with a decimal comma.
+        [Fact]
+        public void ATopUpAmountWithDecimalsIsReadAlikeUnderEveryLocale()
+        {
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            var danish = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("da-DK");
+            var equipments = HostRunner.SharedBackend.State.Data["equipments"];
+            var saved = equipments[Washer].DeepClone();
+            equipments[Washer]["Config"] = "PLSH=20;PLSL=10;CRCL=25.50,100,200;CLKC=1;PLOH=5";
+            try
+            {
+                using (var host = Start(0))
+                {
+                    Billing.PayPalApproves = true;
+                    Open(host, $"Washer 1 | {25M.ToString("N", danish)} DKK");
+                    TopUp(host, "imgPaypal", $"Account {25.50M.ToString("N", danish)} DKK");
+                    WaitForStart(host, 0.50M);
+                }
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+                equipments[Washer] = saved;
+            }
+        }
+
+        // The wallet app is not installed: asked to install it, the top-up ends as cancelled and the screen is given back.
+        [Fact]
+        public void WalletTopUpWithoutTheWalletAppIsCancelled()
+        {
+            using (var host = Start(0))
+            {
+                Open(host, "Washer 1 | 25.00 DKK");
+                TopUp(host, "imgMobilepay");
+                var screen = host.WaitFor("The payment was cancelled.", 15);
+                Assert.Contains("Please install the wallet app.", screen);
+                WaitUntil(() => !host.Screen.Contains("busy"), 5);
             }
         }
 
@@ -197,6 +238,49 @@ namespace GarlaDor.Tests
                 WaitUntil(() => Air.Find(Washer).State == MachineState.Active, 15);
                 Assert.Equal(5, Air.Find(Washer).LastValue);
                 Assert.Equal(200, Credit(host));
+            }
+        }
+
+        // Outside the opening hours the unlock button stays and opens the hatch; out of range, the tap gives the screen back.
+        [Theory]
+        [InlineData(2)]   // the details page, opened from the list
+        [InlineData(1)]   // the list's view of the one machine
+        public void AClosedMachineUnlocksAndAnUnlockOutOfRangeGivesTheScreenBack(int equipmentCount)
+        {
+            var equipments = HostRunner.SharedBackend.State.Data["equipments"];
+            var saved = equipments[Washer].DeepClone();
+            equipments[Washer]["OpeningTime"] = DateTime.Now.AddHours(2).ToString("HH:mm");
+            equipments[Washer]["ClosingTime"] = DateTime.Now.AddHours(3).ToString("HH:mm");
+            equipments[Washer]["EquipmentCount"] = equipmentCount;
+            try
+            {
+                using (var host = Start(200))
+                {
+                    if (equipmentCount == 1)
+                        Air.SetInRange(Dryer, false);
+                    else
+                        Open(host, "Washer 1 | Closed");
+                    host.WaitFor("btnUnlock", 20);
+                    Equipment.EquipmentManager.Inst.GetEquipments(out var seen);
+                    var washer = seen.First(e => e.RealMAC.ToString() == Washer);
+                    Air.SetInRange(Washer, false);
+                    host.Send("tap btnUnlock");
+                    host.WaitFor("busy");
+                    WaitUntil(() => !host.Screen.Contains("busy"), 20);
+                    Air.SetInRange(Washer, true);
+                    // The list's view shows the machine again once it is heard (the details page stops scanning).
+                    WaitUntil(() => host.Screen.Contains("btnUnlock") && (equipmentCount == 2 || Equipment.EquipmentManager.Inst.IsEquipmentAvailable(washer)), 20);
+                    host.Send("tap btnUnlock");
+                    WaitUntil(() => Air.Find(Washer).State == MachineState.Active, 15);
+                    Assert.Equal(5, Air.Find(Washer).LastValue);
+                    Assert.Equal(200, Credit(host));
+                }
+            }
+            finally
+            {
+                Air.SetInRange(Washer, true);
+                Air.SetInRange(Dryer, true);
+                equipments[Washer] = saved;
             }
         }
     }

@@ -235,6 +235,36 @@ namespace GarlaDor.Tests
             });
         }
 
+        // A picked amount above the price cap is cut to the cap, which is not in the list: the picker keeps a selection,
+        // so Continue works again.
+        [Fact]
+        public void AfterAnAmountAboveThePriceCapContinueWorksAgain()
+        {
+            Preferences.Remove(Settings.DefaultPayment);
+            WithDemoUnits((washer, dryer) =>
+            {
+                dryer["Type"] = (int)EquipmentType.PayMoney;
+                dryer["PriceList"] = "50,150";
+                dryer["Price"] = 50;
+                dryer["OpeningTime"] = "00:00";
+                dryer["ClosingTime"] = "00:00";
+            }, host =>
+            {
+                host.Backend.State.SetCredit(CrossDeviceInfo.Current.Id, 1, 0);
+                host.WaitFor("row 1: Demo Dryer");
+                host.Send("row 1");
+                host.WaitFor("picker pickerPrice: 50 (50 | 150)");
+                host.Send("pick pickerPrice 1");
+                host.Send("tap btnContinue");
+                host.WaitFor("== PaymentSelector");
+                host.Send("back");
+                host.WaitFor("== EquipmentDetails");
+                host.Send("tap btnContinue");
+                host.WaitFor("== PaymentSelector");
+                host.Send("back");
+            });
+        }
+
         [Fact]
         public void AMachineIsOpenWithinItsOpeningHoursAtTheServersLocalTime()
         {

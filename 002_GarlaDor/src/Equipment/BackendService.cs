@@ -100,18 +100,15 @@ namespace GarlaDor.Equipment
                                 {
                                     TransactionRecord transRec = new TransactionRecord();
                                     // The format is exact, so "2023-01-05 14:30:00" parses but
-                                    // "2023-01-05T14:30:00" throws. A null provider uses the
-                                    // current culture.
-                                    var dateTime = DateTime.ParseExact(jsonDoc["transactions"][i]["datetime"], "yyyy-MM-dd HH:mm:ss", null);
+                                    // "2023-01-05T14:30:00" throws. It is read the same under any
+                                    // culture.
+                                    var dateTime = DateTime.ParseExact(jsonDoc["transactions"][i]["datetime"], "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                                     // Stored as text in the device's current culture format, so
                                     // the same instant can read differently on other devices.
                                     transRec.TDateTime = dateTime.ToString();
                                     transRec.TransactionId = ((int)jsonDoc["transactions"][i]["id"]).ToString();
                                     transRec.EquipmentName = jsonDoc["transactions"][i]["eqname"];
-                                    // Amount goes through float before becoming decimal, so it can
-                                    // pick up float precision. For example 19.99 may not
-                                    // round-trip exactly.
-                                    transRec.Amount = new decimal((float)jsonDoc["transactions"][i]["amount"]);
+                                    transRec.Amount = (decimal)jsonDoc["transactions"][i]["amount"];
                                     transRec.Currency = jsonDoc["transactions"][i]["currency"];
                                     transRec.PaymentId = jsonDoc["transactions"][i]["paymentid"];
                                     res.Add(transRec);

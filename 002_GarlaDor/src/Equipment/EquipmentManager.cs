@@ -280,7 +280,8 @@ namespace GarlaDor.Equipment
                         {
                             eq = new Equipment();
                             eq.RealMAC = addr;
-                            equipts.Add(eq);
+                            // GetEquipments enumerates the list under this lock on another thread.
+                            lock (equipts) equipts.Add(eq);
                         }
 
                         eq.Connectable = (np == Equipment.AdvPkgMagicNew);

@@ -93,6 +93,7 @@ namespace GarlaDor.Equipment
             OnPropertyChanged("Name");
             OnPropertyChanged("Currency");
             OnPropertyChanged("Price");
+            OnPropertyChanged("PriceList");
             OnPropertyChanged("Rssi");
             OnPropertyChanged("Ident");
             OnPropertyChanged("State");

@@ -376,7 +376,7 @@ namespace GarlaDor.Payment
                     return;
                 }
 
-                if (success && cardDialog.SaveCard && !testTransaction && (!string.IsNullOrEmpty(ccrg) || !string.IsNullOrEmpty(transId)))
+                if (success && cardDialog.SaveCard && !testTransaction && !string.IsNullOrEmpty(cardEnding) && (!string.IsNullOrEmpty(ccrg) || !string.IsNullOrEmpty(transId)))
                 {
                     PINEntry pinEntry = new PINEntry();
                     pinEntry.Message = lang.Native("CreatePINCode");

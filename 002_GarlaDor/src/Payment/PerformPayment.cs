@@ -64,8 +64,8 @@ namespace GarlaDor.Payment
                 return false;
             }
 
-            // In demo mode, or for machines that cannot be connected, a missing Bluetooth
-            // capability does not block payment.
+            // In demo mode, or for machines that are connected over GATT rather than started by
+            // the phone's advertisement, a missing Bluetooth capability does not block payment.
             if (!EquipmentManager.Inst.IsInDemoMode && !_eq.Eq.Connectable && !BLEManager.Inst.IsCapable())
             {
                 InputAlertDialogBase alert = new InputAlertDialogBase(lang.Native("Error"), lang.Native("DeviceNotSupported"));
@@ -109,10 +109,13 @@ namespace GarlaDor.Payment
                 // The busy state is only turned on once the connection has succeeded, so the
                 // failure paths above never need to clear it.
                 SetBusy?.Invoke(true, "", "", false);
-                // A failed status read returns false with the connection still open and the busy
-                // state still on.
+                // A failed status read closes the connection and returns false; the caller clears
+                // the busy state.
                 if (!await EquipmentManager.Inst.UpdateEquipmentStatus(_eq.Eq))
                 {
+                    EquipmentManager.Inst.CloseConnection(_eq.Eq);
+                    InputAlertDialogBase alert = new InputAlertDialogBase(lang.Native("Error"), lang.Native("CouldNotConnect"));
+                    alert.ShowPopup();
                     return false;
                 }
             }
@@ -155,6 +158,8 @@ namespace GarlaDor.Payment
                                     {
                                         InputAlertDialogBase closedAlert = new InputAlertDialogBase(lang.Native("Error"), lang.Native("EquipmentClosed") + "\n\r\n\r" + lang.Native("EquipmentClosedMoneySaved"));
                                         closedAlert.ShowPopup();
+                                        EquipmentManager.Inst.CloseConnection(_eq.Eq);
+                                        GoBack?.Invoke();
                                         return false;
                                     }
                                     // The status is read again because the machine may have
@@ -165,6 +170,7 @@ namespace GarlaDor.Payment
 
                                         InputAlertDialogBase alert = new InputAlertDialogBase("Info", lang.Native("CouldNotConnect"));
                                         alert.ShowPopup();
+                                        EquipmentManager.Inst.CloseConnection(_eq.Eq);
                                         return false;
                                     }
                                 }
@@ -178,6 +184,7 @@ namespace GarlaDor.Payment
                                 {
                                     InputAlertDialogBase alert = new InputAlertDialogBase("Info", lang.Native("EquipmentBusy"));
                                     alert.ShowPopup();
+                                    EquipmentManager.Inst.CloseConnection(_eq.Eq);
                                 }
                             }
                             else //tcs says false
@@ -199,6 +206,7 @@ namespace GarlaDor.Payment
                     catch (Exception ex)
                     {
                         Console.WriteLine("Error during payment: {0}", ex.Message);
+                        EquipmentManager.Inst.CloseConnection(_eq.Eq);
                     }
                     // Cleared on every exit path, including exceptions, so BuyCreditResult's
                     // null-conditional calls do nothing once this attempt is over.
@@ -235,6 +243,7 @@ namespace GarlaDor.Payment
                                             InputAlertDialogBase closedAlert = new InputAlertDialogBase(lang.Native("Error"), lang.Native("EquipmentClosed") + "\n\r\n\r" + lang.Native("EquipmentClosedMoneySaved"));
                                             closedAlert.ShowPopup();
                                         });
+                                        EquipmentManager.Inst.CloseConnection(_eq.Eq);
                                         SetBusy?.Invoke(false, "", "", false);
                                         GoBack?.Invoke();
                                         return false;
@@ -248,6 +257,7 @@ namespace GarlaDor.Payment
                                             InputAlertDialogBase alert = new InputAlertDialogBase(lang.Native("Error"), lang.Native("EquipmentNotStarted") + "\n\r\n\r" + lang.Native("ConnectionLostMoneySaved"));
                                             alert.ShowPopup();
                                         });
+                                        EquipmentManager.Inst.CloseConnection(_eq.Eq);
                                         SetBusy?.Invoke(false, "", "", false);
                                         GoBack?.Invoke();
                                         return false;
@@ -261,6 +271,7 @@ namespace GarlaDor.Payment
                                 {
                                     InputAlertDialogBase alert = new InputAlertDialogBase("Info", lang.Native("EquipmentBusy"));
                                     alert.ShowPopup();
+                                    EquipmentManager.Inst.CloseConnection(_eq.Eq);
                                 }
                             }
                             else //tcs
@@ -282,6 +293,7 @@ namespace GarlaDor.Payment
                     catch (Exception ex)
                     {
                         Console.WriteLine("Error during payment: {0}", ex.Message);
+                        EquipmentManager.Inst.CloseConnection(_eq.Eq);
                     }
                     tcsCredit = null;
                 }
@@ -400,13 +412,14 @@ namespace GarlaDor.Payment
                 Analytics.TrackEvent("PaymentSuccess");
                 BackendService.LogEvent(SystemEvent.Info(6004, "TID:" + transId, ordrId, _eq.Eq.Id));
 
-                // If the transaction cannot be recorded, the machine is not started and the busy
-                // state is left on.
+                // If the transaction cannot be recorded, the machine is not started and the price
+                // goes back to credit as after a failed start.
                 if (!await BackendService.RegisterTransaction(_eq.Eq, ordrId, transId, fee, msg))
                 {
                     await BackendService.RegisterFailure(_eq.Eq, "TransRecordFailure");
                     Analytics.TrackEvent("TransRecordFailure");
                     XFToast.LongMessage(lang.Native("Error"));
+                    StartCommandResultCallback(_eq.Eq, EquipmentResponse.NoConnection);
                     return;
                 }
 
@@ -536,9 +549,10 @@ namespace GarlaDor.Payment
                 ps.Currency = "";
                 if (await ps.ShowModal())
                 {
-                    // DoBuyCredit's result is ignored, so a failed MobilePay check still returns
-                    // true. The caller then waits on the completion source.
-                    await DoBuyCredit(ps.SelectedProvider);
+                    // A failed MobilePay check returns false, so the caller does not wait on the
+                    // completion source.
+                    if (!await DoBuyCredit(ps.SelectedProvider))
+                        return false;
                 }
                 else
                 {

@@ -36,6 +36,14 @@ namespace Java.Math
                 unscaled = -unscaled;
         }
 
+        /// <summary>The exact value of a decimal text, as Java's BigDecimal(String): "12.50" has unscaled value 1250 and scale 2.</summary>
+        public BigDecimal(string val)
+        {
+            int point = val.IndexOf('.');
+            scale = point < 0 ? 0 : val.Length - point - 1;
+            unscaled = BigInteger.Parse(point < 0 ? val : val.Remove(point, 1), NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture);
+        }
+
         public override string ToString()
         {
             var digits = BigInteger.Abs(unscaled).ToString(CultureInfo.InvariantCulture).PadLeft(scale + 1, '0');

@@ -72,7 +72,7 @@ namespace GarlaDor.Payment.Yourpay
         {
             var webRequest=(HttpWebRequest)WebRequest.Create(new Uri(String.Format("https://webservice.yourpay.dk/v4/process_payment?merchantid={0}&orderid={1}&amount={2}&currency={3}&"+
                 "cardno={4}&expmonth={5}&expyear={6}&cvc={7}&cardholder={8}&ccrg={9}&autocapture=no&chainedpayment=1&chainedMerchantNumber={10}&chainedamount={11}",
-                _masterMerchantId, orderId, (int)(price * 100),currency, cardData.CardNo, cardData.CardMonth, cardData.CardYear, cardData.CVC, cardData.CardOwner, saveCard ? 1 : 0, 
+                _masterMerchantId, orderId, (int)(price * 100),currency, Uri.EscapeDataString(cardData.CardNo), Uri.EscapeDataString(cardData.CardMonth), Uri.EscapeDataString(cardData.CardYear), Uri.EscapeDataString(cardData.CVC), Uri.EscapeDataString(cardData.CardOwner), saveCard ? 1 : 0, 
                 _merchantId, (int)((price-_feeAmont)*100))));
             webRequest.ContentType = "application/json";
             webRequest.Method = "POST";
