@@ -254,6 +254,7 @@ namespace GarlaDor.Tests
                 host.WaitFor("row 1: Demo Dryer");
                 host.Send("row 1");
                 host.WaitFor("picker pickerPrice: 50 (50 | 150)");
+                Thread.Sleep(1000);  // the page reads the credit first, as a user sees it
                 host.Send("pick pickerPrice 1");
                 host.Send("tap btnContinue");
                 host.WaitFor("== PaymentSelector");
