@@ -62,7 +62,7 @@ namespace GarlaDor
             // keeps it, 3.5 forces a refresh.
             if ((DateTime.Now - _sleepTime).TotalMinutes > 3)
             {
-                EquipmentManager.Inst.InvalidateEuipments();
+                EquipmentManager.Inst.InvalidateEquipments();
             }
             if (EquipmentManager.Inst.IsInDemoMode == false)
             {

@@ -71,7 +71,7 @@ namespace GarlaDor
             lblPriceValue.Text = _eq.Eq.Price.ToString("N2");
 
             selectedProvider = new PaymentSelector(this, false);
-            selectedProvider.AvalablePaymentMethod = _eq.Eq.PaymentMethod;
+            selectedProvider.AvailablePaymentMethod = _eq.Eq.PaymentMethod;
 
             performPayment = new Payment.PerformPayment(this, _eq, 
                 new Payment.PerformPayment.GoBackCallback(GoBack), 

@@ -174,8 +174,8 @@ namespace GarlaDor
             btnUnlock.GestureRecognizers.Add(unlockTapped);
 
             // === BUTTON SELECT METHOD ===
-            TapGestureRecognizer changeMehtodTapped = new TapGestureRecognizer();
-            changeMehtodTapped.Tapped += async (s, e) =>
+            TapGestureRecognizer changeMethodTapped = new TapGestureRecognizer();
+            changeMethodTapped.Tapped += async (s, e) =>
             {
                 if (EquipmentAvailable)
                 {
@@ -196,7 +196,7 @@ namespace GarlaDor
                     }
                 }
             };
-            imgSelectMethod.GestureRecognizers.Add(changeMehtodTapped);
+            imgSelectMethod.GestureRecognizers.Add(changeMethodTapped);
 
             imgLogo.Source = ImageSource.FromResource("GarlaDor.Images.OblevikHeaderLogo.png");
         }
@@ -508,7 +508,7 @@ namespace GarlaDor
         {
             if (EquipmentAvailable)
             {
-                selectedProvider.AvalablePaymentMethod = SingleEq.Eq.PaymentMethod;
+                selectedProvider.AvailablePaymentMethod = SingleEq.Eq.PaymentMethod;
                 selectedProvider.Credit = await BackendService.GetCredit(SingleEq.Eq.ClusterId);
                 selectedProvider.Price = SingleEq.Eq.Price;
                 selectedProvider.Currency = SingleEq.Eq.Currency;

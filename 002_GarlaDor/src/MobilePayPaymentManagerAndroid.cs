@@ -10,7 +10,7 @@ namespace GarlaDor
 {
     public class MobilePayPaymentManagerAndroid : Java.Lang.Object, PaymentManager, DK.Zenbenix.Sdk.IResultCallback
     {
-        private PaymentResultCallback _resCallbak;
+        private PaymentResultCallback _resCallback;
         private static Activity _mainAct;
         private Equipment.Equipment _eq;
 
@@ -55,7 +55,7 @@ namespace GarlaDor
         }
 
 
-        public void PerformPayment(Equipment.Equipment eq, PaymentResultCallback resCallbak)
+        public void PerformPayment(Equipment.Equipment eq, PaymentResultCallback resCallback)
         {
             _eq = eq;
 
@@ -69,14 +69,14 @@ namespace GarlaDor
             var paymentIntent = ZenbeNix.Instance.CreatePaymentIntent(payment);
             // Results arrive later through the IResultCallback methods. Only the callback from the
             // most recent payment is kept, and ClearPayment drops it so later results are ignored.
-            _resCallbak = resCallbak;
+            _resCallback = resCallback;
 
             _mainAct.StartActivityForResult(paymentIntent, MOBILEPAY_PAYMENT_REQUEST_CODE);
         }
 
         public void ClearPayment()
         {
-            _resCallbak = null;
+            _resCallback = null;
         }
 
 
@@ -84,15 +84,15 @@ namespace GarlaDor
         public void OnCancel(string p0)
         {
 
-            if (_resCallbak != null)
-                _resCallbak(PaymentResult.Cancelled, "", "", decimal.Zero, "");
+            if (_resCallback != null)
+                _resCallback(PaymentResult.Cancelled, "", "", decimal.Zero, "");
         }
 
         public void OnFailure(DK.Zenbenix.Sdk.Model.FailureResult p0)
         {
-            if (_resCallbak != null)
+            if (_resCallback != null)
             {
-                _resCallbak(PaymentResult.Error, p0.OrderId, "", decimal.Zero, $"MP Error Code: {p0.ErrorCode} ({p0.ErrorMessage})");
+                _resCallback(PaymentResult.Error, p0.OrderId, "", decimal.Zero, $"MP Error Code: {p0.ErrorCode} ({p0.ErrorMessage})");
                 // _eq is the equipment from the latest PerformPayment call.
                 BackendService.LogEvent(SystemEvent.Debug(9001, $"MP Error Code: {p0.ErrorCode} ({p0.ErrorMessage})", p0.OrderId, _eq.Id));
             }
@@ -107,11 +107,11 @@ namespace GarlaDor
             paymentDataJson.Add("Version", 1);    // inicialni verze poslani
 
 
-            if (_resCallbak != null)
+            if (_resCallback != null)
             {
                 // The amount is always reported as zero. The JSON describes only the payment type,
                 // provider and format version.
-                _resCallbak(PaymentResult.Success, p0.OrderId, p0.TransactionId , decimal.Zero, paymentDataJson.ToString());
+                _resCallback(PaymentResult.Success, p0.OrderId, p0.TransactionId , decimal.Zero, paymentDataJson.ToString());
                 BackendService.LogEvent(SystemEvent.Debug(9001, $"OK. TID:{p0.TransactionId}", p0.OrderId, _eq.Id));
             }
         }

@@ -10,7 +10,7 @@ namespace GarlaDor
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PaymentSelector : CustomContentPage
     {
-        public int AvalablePaymentMethod {get; set;}
+        public int AvailablePaymentMethod {get; set;}
 
         private ContentPage page;
         /// <summary>
@@ -110,10 +110,10 @@ namespace GarlaDor
             TapGestureRecognizer tap_Account = new TapGestureRecognizer();
             tap_Account.Tapped += async (s, e) =>
             {
-                // AvalablePaymentMethod is a bit mask: 2 MobilePay, 4 PayPal, 8 account, 16 credit
+                // AvailablePaymentMethod is a bit mask: 2 MobilePay, 4 PayPal, 8 account, 16 credit
                 // card. A tap on a method whose bit is clear does nothing and does not release the
                 // waiter.
-                if ((AvalablePaymentMethod & 8) > 0)
+                if ((AvailablePaymentMethod & 8) > 0)
                 {
                     SelectedProvider = Payment.PaymentProvider.Credit;
                     // In refill mode the choice applies to this dialog only and is not saved as
@@ -138,7 +138,7 @@ namespace GarlaDor
             TapGestureRecognizer tap_Creditcard = new TapGestureRecognizer();
             tap_Creditcard.Tapped += async (s, e) =>
             {
-                if ((AvalablePaymentMethod & 16) > 0)
+                if ((AvailablePaymentMethod & 16) > 0)
                 {
                     SelectedProvider = Payment.PaymentProvider.CreditCard;
                     if (!refill)
@@ -168,7 +168,7 @@ namespace GarlaDor
             TapGestureRecognizer tap_Mobilepay = new TapGestureRecognizer();
             tap_Mobilepay.Tapped += async (s, e) =>
             {
-                if ((AvalablePaymentMethod & 2) > 0)
+                if ((AvailablePaymentMethod & 2) > 0)
                 {
                     SelectedProvider = Payment.PaymentProvider.MobilePay;
                     if (!refill)
@@ -187,7 +187,7 @@ namespace GarlaDor
             TapGestureRecognizer tap_Paypal = new TapGestureRecognizer();
             tap_Paypal.Tapped += async (s, e) =>
             {
-                if ((AvalablePaymentMethod & 4) > 0)
+                if ((AvailablePaymentMethod & 4) > 0)
                 {
                     SelectedProvider = Payment.PaymentProvider.PayPal;
                     if (!refill)
@@ -302,16 +302,16 @@ namespace GarlaDor
             if (SelectedProvider == Payment.PaymentProvider.Undefined)
                 return false;
 
-            if ((SelectedProvider == Payment.PaymentProvider.Credit) && ((AvalablePaymentMethod & 8) == 0))
+            if ((SelectedProvider == Payment.PaymentProvider.Credit) && ((AvailablePaymentMethod & 8) == 0))
                 return false;
 
-            if ((SelectedProvider == Payment.PaymentProvider.CreditCard) && ((AvalablePaymentMethod & 16) == 0))
+            if ((SelectedProvider == Payment.PaymentProvider.CreditCard) && ((AvailablePaymentMethod & 16) == 0))
                 return false;
 
-            if ((SelectedProvider == Payment.PaymentProvider.MobilePay) && ((AvalablePaymentMethod & 2) == 0))
+            if ((SelectedProvider == Payment.PaymentProvider.MobilePay) && ((AvailablePaymentMethod & 2) == 0))
                 return false;
 
-            if ((SelectedProvider == Payment.PaymentProvider.PayPal) && ((AvalablePaymentMethod & 4) == 0))
+            if ((SelectedProvider == Payment.PaymentProvider.PayPal) && ((AvailablePaymentMethod & 4) == 0))
                 return false;
 
             return true;
@@ -333,7 +333,7 @@ namespace GarlaDor
 
             // The account option is never offered while refilling, since refilling the account
             // from itself makes no sense.
-            if (((AvalablePaymentMethod & 8) > 0) && (!refill))
+            if (((AvailablePaymentMethod & 8) > 0) && (!refill))
             {
                 imgAccount.Source = ImageSource.FromResource("GarlaDor.Images.PaymentAccount.png");
                 textAccount.TextColor = Color.Black;
@@ -342,7 +342,7 @@ namespace GarlaDor
             else
                 layoutAccount.IsVisible = false;
 
-            if ((AvalablePaymentMethod & 16) > 0)
+            if ((AvailablePaymentMethod & 16) > 0)
             {
                 imgCredit.Source = ImageSource.FromResource("GarlaDor.Images.PaymentCredit.png");
                 textCredit.TextColor = Color.Black;
@@ -351,7 +351,7 @@ namespace GarlaDor
             else
                 layoutCredit.IsVisible = false;
 
-            if ((AvalablePaymentMethod & 2) > 0)
+            if ((AvailablePaymentMethod & 2) > 0)
             {
                 imgMobilepay.Source = ImageSource.FromResource("GarlaDor.Images.PaymentMobilepay.png");
                 imgMobilepay.IsVisible = true;
@@ -359,7 +359,7 @@ namespace GarlaDor
             else
                 imgMobilepay.IsVisible = false;
 
-            if ((AvalablePaymentMethod & 4) > 0)
+            if ((AvailablePaymentMethod & 4) > 0)
             {
                 imgPaypal.Source = ImageSource.FromResource("GarlaDor.Images.PaymentPaypal.png");
                 imgPaypal.IsVisible = true;
@@ -401,13 +401,13 @@ namespace GarlaDor
             // Counts the options that OnAppearing shows, using the same bits and refill rule, so
             // the spacing matches the visible rows.
             int count = 0;
-            if (((AvalablePaymentMethod & 8) > 0) && (!refill))
+            if (((AvailablePaymentMethod & 8) > 0) && (!refill))
                 count++;
-            if ((AvalablePaymentMethod & 16) > 0)
+            if ((AvailablePaymentMethod & 16) > 0)
                 count++;
-            if ((AvalablePaymentMethod & 2) > 0)
+            if ((AvailablePaymentMethod & 2) > 0)
                 count++;
-            if ((AvalablePaymentMethod & 4) > 0)
+            if ((AvailablePaymentMethod & 4) > 0)
                 count++;
 
             // Splits the spare height among the options. For example, a height of 600 with 3

@@ -84,7 +84,7 @@ namespace GarlaDor
             lblMsg2.Text = msg2;
         }
 
-        private async void btnConect_Clicked(object sender, EventArgs e)
+        private async void btnConnect_Clicked(object sender, EventArgs e)
         {
 
             // Only the connect and the update overlays offer Cancel. Cancel disconnects the

@@ -81,7 +81,7 @@ namespace GarlaDor
         }
 
 
-        public static string GetLangaugeSetting()
+        public static string GetLanguageSetting()
         {
             // The language is read from Application.Current.Properties, not Preferences like the
             // other keys. Only "English" and "Dansk" map to a culture; any other value, or none,

@@ -84,10 +84,10 @@ namespace GarlaDor.BLE
             }
             catch (Exception ex)
             {
-                throw new BTGattClientTranactionException(ex.Message);
+                throw new BTGattClientTransactionException(ex.Message);
             }
             if (!written)
-                throw new BTGattClientTranactionException("Write failed");
+                throw new BTGattClientTransactionException("Write failed");
         }
 
         private async Task<byte[]> Read(Guid id)
@@ -99,7 +99,7 @@ namespace GarlaDor.BLE
             }
             catch (Exception ex)
             {
-                throw new BTGattClientTranactionException(ex.Message);
+                throw new BTGattClientTransactionException(ex.Message);
             }
         }
 
@@ -108,7 +108,7 @@ namespace GarlaDor.BLE
             await Write(RequestId, request);
             var response = await Read(ResponseId);
             if (response == null || response.Length < ResponseLen)
-                throw new BTGattClientTranactionException("No response");
+                throw new BTGattClientTransactionException("No response");
             return response;
         }
 

@@ -11,9 +11,9 @@ namespace GarlaDor.BLE
         }
     }
 
-    internal class BTGattClientTranactionException : BTGattClientException
+    internal class BTGattClientTransactionException : BTGattClientException
     {
-        public BTGattClientTranactionException(string ex)
+        public BTGattClientTransactionException(string ex)
             : base(ex)
         {
         }

@@ -305,7 +305,7 @@ namespace GarlaDor.Equipment
         }
 
         // Forces reload of equipments
-        public void InvalidateEuipments()
+        public void InvalidateEquipments()
         {
             for (int i = equipts.Count - 1; i >= 0; i--)
             {

@@ -68,14 +68,14 @@ namespace GarlaDor.Equipment
         /// The order id defaults to an empty string and the equipment id to 0 when the event
         /// concerns no order or machine.
         /// </summary>
-        public static SystemEvent Error(int id, string message, string ordrId = "", int eqId = 0)
+        public static SystemEvent Error(int id, string message, string orderId = "", int eqId = 0)
         {
             return new SystemEvent()
             {
                 EventId = id,
                 EventType = SystemEventType.Error,
                 EventDetails = message,
-                OrderId = ordrId,
+                OrderId = orderId,
                 EquipmentId = eqId
             };
         }
@@ -83,26 +83,26 @@ namespace GarlaDor.Equipment
         /// <summary>
         /// Same fields as Error; only the level differs.
         /// </summary>
-        public static SystemEvent Info(int id, string message, string ordrId = "", int eqId = 0)
+        public static SystemEvent Info(int id, string message, string orderId = "", int eqId = 0)
         {
             return new SystemEvent()
             {
                 EventId = id,
                 EventType = SystemEventType.Info,
                 EventDetails = message,
-                OrderId = ordrId,
+                OrderId = orderId,
                 EquipmentId = eqId
             };
         }
 
-        public static SystemEvent Debug(int id, string message, string ordrId = "", int eqId = 0)
+        public static SystemEvent Debug(int id, string message, string orderId = "", int eqId = 0)
         { 
             return new SystemEvent()
             {
                 EventId = id,
                 EventType = SystemEventType.Debug,
                 EventDetails = message,
-                OrderId = ordrId,
+                OrderId = orderId,
                 EquipmentId = eqId
             };
         }

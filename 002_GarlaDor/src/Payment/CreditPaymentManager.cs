@@ -11,18 +11,18 @@ namespace GarlaDor.Payment
     {
         private string _merchantId = "";
 
-        public async void PerformPayment(Equipment.Equipment eq, PaymentResultCallback resCallbak)
+        public async void PerformPayment(Equipment.Equipment eq, PaymentResultCallback resCallback)
         {
             string orderId = Guid.NewGuid().ToString() + "-" + eq.RealMAC.ToString();
             string transId = Guid.NewGuid().ToString();
 
             if (await BackendService.PerformCreditPayment(eq, orderId, transId))
             {
-                resCallbak?.Invoke(PaymentResult.Success, orderId, transId, decimal.Zero, "");
+                resCallback?.Invoke(PaymentResult.Success, orderId, transId, decimal.Zero, "");
             }
             else
             {
-                resCallbak?.Invoke(PaymentResult.Error, orderId, transId, decimal.Zero, "Credit payment refused");
+                resCallback?.Invoke(PaymentResult.Error, orderId, transId, decimal.Zero, "Credit payment refused");
             }
         }
 

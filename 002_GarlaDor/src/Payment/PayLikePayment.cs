@@ -303,7 +303,7 @@ namespace GarlaDor.Payment
             _publicKey = pk;
         }
 
-        public async void PerformPayment(Equipment.Equipment eq, PaymentResultCallback resCallbak)
+        public async void PerformPayment(Equipment.Equipment eq, PaymentResultCallback resCallback)
         {
             _eq = eq;
 
@@ -337,7 +337,7 @@ namespace GarlaDor.Payment
                 if (!await cardDialog.ShowModal(_app))
                 {
                     BackendService.LogEvent(SystemEvent.Debug(9000, "PayLike PerformPayment: Payment cancelled PayLikePopup", orderId, _eq.Id));
-                    resCallbak?.Invoke(PaymentResult.Cancelled, orderId, transId, decimal.Zero, "");
+                    resCallback?.Invoke(PaymentResult.Cancelled, orderId, transId, decimal.Zero, "");
                     return;
                 }
 
@@ -355,7 +355,7 @@ namespace GarlaDor.Payment
                             success = true;
                             testTransaction = resp.TestTransaction;
                         }
-                        else resCallbak?.Invoke(PaymentResult.Error, orderId, transId, decimal.Zero, "");
+                        else resCallback?.Invoke(PaymentResult.Error, orderId, transId, decimal.Zero, "");
 
                         if (cardDialog.SaveCard)
                         {
@@ -368,11 +368,11 @@ namespace GarlaDor.Payment
                             }
                         }
                     }
-                    else resCallbak?.Invoke(PaymentResult.Error, orderId, transId, decimal.Zero, "");
+                    else resCallback?.Invoke(PaymentResult.Error, orderId, transId, decimal.Zero, "");
                 }
                 catch (Exception)
                 {
-                    resCallbak?.Invoke(PaymentResult.Error, orderId, transId, decimal.Zero, "");
+                    resCallback?.Invoke(PaymentResult.Error, orderId, transId, decimal.Zero, "");
                     return;
                 }
 
@@ -414,7 +414,7 @@ namespace GarlaDor.Payment
                     if (!await pinEntry.ShowModal(_app))
                     {
                         BackendService.LogEvent(SystemEvent.Debug(9000, "PayLike PerformPayment: Payment cancelled pin entry", orderId, _eq.Id));
-                        resCallbak?.Invoke(PaymentResult.Cancelled, orderId, transId, decimal.Zero, "");
+                        resCallback?.Invoke(PaymentResult.Cancelled, orderId, transId, decimal.Zero, "");
                         return;
                     }
                     await Task.Delay(300);
@@ -434,7 +434,7 @@ namespace GarlaDor.Payment
                     if (!await cp.ShowModal(_app))
                     {
                         BackendService.LogEvent(SystemEvent.Debug(9000, "PayLike PerformPayment: Payment cancelled confirm pay", orderId, _eq.Id));
-                        resCallbak?.Invoke(PaymentResult.Cancelled, orderId, transId, decimal.Zero, "");
+                        resCallback?.Invoke(PaymentResult.Cancelled, orderId, transId, decimal.Zero, "");
                         return;
                     }
                     try
@@ -449,14 +449,14 @@ namespace GarlaDor.Payment
                             success = true;
                             transId = resp.TransId;
                         }
-                        else resCallbak?.Invoke(PaymentResult.Error, orderId, transId, decimal.Zero, "");
+                        else resCallback?.Invoke(PaymentResult.Error, orderId, transId, decimal.Zero, "");
                     }
                     catch (Exception)
                     {
                         Preferences.Remove(Settings.CardEnding);
                         Preferences.Remove(Settings.CardData);
                         Preferences.Remove(Settings.CardIssuerBin);
-                        resCallbak?.Invoke(PaymentResult.Error, orderId, transId, decimal.Zero, "");
+                        resCallback?.Invoke(PaymentResult.Error, orderId, transId, decimal.Zero, "");
                         return;
                     }
                 }
@@ -466,7 +466,7 @@ namespace GarlaDor.Payment
                     Preferences.Remove(Settings.CardData);
                     Preferences.Remove(Settings.CardIssuerBin);
                     BackendService.LogEvent(SystemEvent.Debug(9000, "PayLike PerformPayment: Payment cancelled no valid card data", orderId, _eq.Id));
-                    resCallbak?.Invoke(PaymentResult.Cancelled, orderId, transId, decimal.Zero, "");
+                    resCallback?.Invoke(PaymentResult.Cancelled, orderId, transId, decimal.Zero, "");
                 }
             }
 
@@ -476,7 +476,7 @@ namespace GarlaDor.Payment
                 paymentDetails.Add("PaymentType", 2);
                 paymentDetails.Add("IssuerBin", cardIssuerBin);
                 paymentDetails.Add("PanNo", cardEnding);
-                resCallbak?.Invoke(PaymentResult.Success, orderId, transId, decimal.Zero, paymentDetails.ToString());
+                resCallback?.Invoke(PaymentResult.Success, orderId, transId, decimal.Zero, paymentDetails.ToString());
              }
         }
 

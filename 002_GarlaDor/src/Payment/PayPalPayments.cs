@@ -37,7 +37,7 @@ namespace GarlaDor.Payment
         /// fires exactly once: Cancelled if the page is dismissed, Success only after capture
         /// reports COMPLETED, Error for any other outcome. The amount passed back is always 0.
         /// </summary>
-        public async void PerformPayment(Equipment.Equipment eq, PaymentResultCallback resCallbak)
+        public async void PerformPayment(Equipment.Equipment eq, PaymentResultCallback resCallback)
         {
             string transactionNo = Guid.NewGuid().ToString();
             string authToken = await BackendService.GetPayPalAuthToken(eq);
@@ -53,7 +53,7 @@ namespace GarlaDor.Payment
                     if (!await ppp.ShowModal(_app))
                     {
                         // The order id goes back with Cancelled even though nothing was captured.
-                        resCallbak?.Invoke(PaymentResult.Cancelled, orderId, transactionNo, 0M, "");
+                        resCallback?.Invoke(PaymentResult.Cancelled, orderId, transactionNo, 0M, "");
                         return;
                     }
                     string status = await GetDetails(authToken, orderId, eq);
@@ -71,7 +71,7 @@ namespace GarlaDor.Payment
                             additionalData.Add("PaymentType", (int)PaymentType.PayPal);
                             additionalData.Add("Provider", "PayPal");
                             additionalData.Add("Version", 1);
-                            resCallbak?.Invoke(PaymentResult.Success, orderId, transactionNo, 0M, additionalData.ToString());
+                            resCallback?.Invoke(PaymentResult.Success, orderId, transactionNo, 0M, additionalData.ToString());
                             return;
                         }
                     }
@@ -80,7 +80,7 @@ namespace GarlaDor.Payment
             // Reached by every path that neither cancels nor completes, including an empty token,
             // an empty order id or a capture status other than COMPLETED. The order id is not
             // passed back here.
-            resCallbak?.Invoke(PaymentResult.Error, "", transactionNo, 0M, "");
+            resCallback?.Invoke(PaymentResult.Error, "", transactionNo, 0M, "");
         }
 
         public void RequestPaymentInstall()

@@ -10,9 +10,9 @@ namespace GarlaDor.Payment
     public interface PaymentManager
     {
         /// <summary>
-        /// The result arrives via resCallbak rather than as a return value.
+        /// The result arrives via resCallback rather than as a return value.
         /// </summary>
-        void PerformPayment(Equipment.Equipment eq, PaymentResultCallback resCallbak);
+        void PerformPayment(Equipment.Equipment eq, PaymentResultCallback resCallback);
         void RequestPaymentInstall();
         bool IsPaymentPossible();
         void SetMerchant(string merchantId);

@@ -34,10 +34,10 @@ namespace GarlaDor.Payment
             return _pManager[prov];
         }
 
-        public static void PerformPayment( PaymentProvider provider, Equipment.Equipment eq, PaymentResultCallback resCallbak )
+        public static void PerformPayment( PaymentProvider provider, Equipment.Equipment eq, PaymentResultCallback resCallback )
         {
             // Throws KeyNotFoundException if the provider was never registered.
-            _pManager[provider].PerformPayment(eq, resCallbak);
+            _pManager[provider].PerformPayment(eq, resCallback);
         }
 
     }

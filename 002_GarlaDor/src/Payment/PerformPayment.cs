@@ -371,7 +371,7 @@ namespace GarlaDor.Payment
         /// Declared async void because it is a callback. Exceptions thrown here cannot be seen by
         /// the caller of DoPayment.
         /// </summary>
-        private async void PaymentResultCallb(PaymentResult result, string ordrId, string transId, decimal fee, string msg)
+        private async void PaymentResultCallb(PaymentResult result, string orderId, string transId, decimal fee, string msg)
         {
             if (result == PaymentResult.Cancelled)
             {
@@ -381,7 +381,7 @@ namespace GarlaDor.Payment
                     InputAlertDialogBase alert = new InputAlertDialogBase(lang.Native("Error"), lang.Native("PaymentCancelled"));
                     alert.ShowPopup();
                     Analytics.TrackEvent("PaymentCancelled");
-                    BackendService.LogEvent(SystemEvent.Info(6005, "Cancelled", ordrId, _eq.Eq.Id));
+                    BackendService.LogEvent(SystemEvent.Info(6005, "Cancelled", orderId, _eq.Eq.Id));
                 }
                 );
             }
@@ -393,7 +393,7 @@ namespace GarlaDor.Payment
                     InputAlertDialogBase alert = new InputAlertDialogBase(lang.Native("Error"), lang.Native("PaymentError"));
                     alert.ShowPopup();
                     Analytics.TrackEvent("PaymentError");
-                    BackendService.LogEvent(SystemEvent.Error(6005, msg, ordrId, _eq.Eq.Id));
+                    BackendService.LogEvent(SystemEvent.Error(6005, msg, orderId, _eq.Eq.Id));
 
                     if (!string.IsNullOrEmpty(msg))
                     {
@@ -410,11 +410,11 @@ namespace GarlaDor.Payment
                 }
                 );
                 Analytics.TrackEvent("PaymentSuccess");
-                BackendService.LogEvent(SystemEvent.Info(6004, "TID:" + transId, ordrId, _eq.Eq.Id));
+                BackendService.LogEvent(SystemEvent.Info(6004, "TID:" + transId, orderId, _eq.Eq.Id));
 
                 // If the transaction cannot be recorded, the machine is not started and the price
                 // goes back to credit as after a failed start.
-                if (!await BackendService.RegisterTransaction(_eq.Eq, ordrId, transId, fee, msg))
+                if (!await BackendService.RegisterTransaction(_eq.Eq, orderId, transId, fee, msg))
                 {
                     await BackendService.RegisterFailure(_eq.Eq, "TransRecordFailure");
                     Analytics.TrackEvent("TransRecordFailure");
@@ -425,7 +425,7 @@ namespace GarlaDor.Payment
 
                 if (_eq.Eq.Connectable)
                 {
-                    BackendService.LogEvent(SystemEvent.Info(6006, _eq.Eq.Type.ToString(), ordrId, _eq.Eq.Id));
+                    BackendService.LogEvent(SystemEvent.Info(6006, _eq.Eq.Type.ToString(), orderId, _eq.Eq.Id));
                     // Stays NoConnection for machine types not listed below, which leads to the
                     // refund path.
                     EquipmentResponse response = EquipmentResponse.NoConnection;
@@ -541,7 +541,7 @@ namespace GarlaDor.Payment
                 _creditEq.Currency = _eq.Eq.Currency;
 
                 PaymentSelector ps = new PaymentSelector(page, true);
-                ps.AvalablePaymentMethod = _eq.Eq.PaymentMethod;
+                ps.AvailablePaymentMethod = _eq.Eq.PaymentMethod;
                 // Zero credit and price with an empty currency put the selector in top-up mode
                 // rather than paying for a machine.
                 ps.Credit = decimal.Zero;
@@ -610,7 +610,7 @@ namespace GarlaDor.Payment
         /// <summary>
         /// Completes tcsCredit in every branch: false on cancel or error, true on success.
         /// </summary>
-        private async void BuyCreditResult(PaymentResult result, string ordrId, string transId, decimal fee, string msg)
+        private async void BuyCreditResult(PaymentResult result, string orderId, string transId, decimal fee, string msg)
         {
             if (result == PaymentResult.Cancelled)
             {
@@ -619,7 +619,7 @@ namespace GarlaDor.Payment
                     InputAlertDialogBase alert = new InputAlertDialogBase(lang.Native("Error"), lang.Native("PaymentCancelled"));
                     alert.ShowPopup();
                     Analytics.TrackEvent("PaymentCancelled");
-                    BackendService.LogEvent(SystemEvent.Info(6005, "BuyCredit cancelled", ordrId, _eq.Eq.Id));
+                    BackendService.LogEvent(SystemEvent.Info(6005, "BuyCredit cancelled", orderId, _eq.Eq.Id));
                 }
                 );
                 // This completes outside the main-thread block, so the waiting flow may resume
@@ -634,7 +634,7 @@ namespace GarlaDor.Payment
                     InputAlertDialogBase alert = new InputAlertDialogBase(lang.Native("Error"), lang.Native("PaymentError"));
                     alert.ShowPopup();
                     Analytics.TrackEvent("PaymentError");
-                    BackendService.LogEvent(SystemEvent.Error(6005, "BuyCredit", ordrId, _eq.Eq.Id));
+                    BackendService.LogEvent(SystemEvent.Error(6005, "BuyCredit", orderId, _eq.Eq.Id));
                     if (!string.IsNullOrEmpty(msg))
                     {
                         await BackendService.RegisterFailure(_creditEq, msg);
@@ -650,11 +650,11 @@ namespace GarlaDor.Payment
                     SetBusy?.Invoke(true, lang.Native("Executing"), lang.Native("PleaseWait"), false);
                 }
                 );
-                BackendService.LogEvent(SystemEvent.Info(6004, "BuyCredit TID:" + transId, ordrId, _eq.Eq.Id));
+                BackendService.LogEvent(SystemEvent.Info(6004, "BuyCredit TID:" + transId, orderId, _eq.Eq.Id));
 
                 // A failed credit registration is only logged. The completion source is still set
                 // to true, and the next balance check in DoPayment decides whether to continue.
-                if (await BackendService.RegisterCreditTransaction(_creditEq, ordrId, transId, fee, msg))
+                if (await BackendService.RegisterCreditTransaction(_creditEq, orderId, transId, fee, msg))
                 {
                     Analytics.TrackEvent("CreditChargeSuccess");
                     BackendService.LogEvent(SystemEvent.Info(6000, "OK. Amount:"+_creditEq.Price.ToString(), "", _eq.Eq.Id));

@@ -22,7 +22,7 @@ namespace GarlaDor.Payment.Yourpay
         private Locale lang = TinyIoCContainer.Current.Resolve<Locale>();
         private string _merchantId = "";
         private string _masterMerchantId = "";
-        private decimal _feeAmont = 0.3M;
+        private decimal _feeAmount = 0.3M;
 
         public YourpayPayment(Application app) => _app = app;
 
@@ -73,7 +73,7 @@ namespace GarlaDor.Payment.Yourpay
             var webRequest=(HttpWebRequest)WebRequest.Create(new Uri(String.Format("https://webservice.yourpay.dk/v4/process_payment?merchantid={0}&orderid={1}&amount={2}&currency={3}&"+
                 "cardno={4}&expmonth={5}&expyear={6}&cvc={7}&cardholder={8}&ccrg={9}&autocapture=no&chainedpayment=1&chainedMerchantNumber={10}&chainedamount={11}",
                 _masterMerchantId, orderId, (int)(price * 100),currency, Uri.EscapeDataString(cardData.CardNo), Uri.EscapeDataString(cardData.CardMonth), Uri.EscapeDataString(cardData.CardYear), Uri.EscapeDataString(cardData.CVC), Uri.EscapeDataString(cardData.CardOwner), saveCard ? 1 : 0, 
-                _merchantId, (int)((price-_feeAmont)*100))));
+                _merchantId, (int)((price-_feeAmount)*100))));
             webRequest.ContentType = "application/json";
             webRequest.Method = "POST";
             webRequest.Timeout = 15000;
@@ -86,7 +86,7 @@ namespace GarlaDor.Payment.Yourpay
                         YourpayResponse resp = new YourpayResponse(stream.ReadToEnd());
                         if (resp.Success)
                         {
-                            YourpayResponse chainedResp = await CaptureChainedPayment(resp.PaymentId, price, resp.ChainedPaymentId,_feeAmont,resp.TimeId.ToString());
+                            YourpayResponse chainedResp = await CaptureChainedPayment(resp.PaymentId, price, resp.ChainedPaymentId,_feeAmount,resp.TimeId.ToString());
                             if (!chainedResp.Success)
                                 return chainedResp;
                         }
@@ -103,7 +103,7 @@ namespace GarlaDor.Payment.Yourpay
 
         public async Task<YourpayResponse> TryToPayExistCard(string ccrg, decimal price, string currency,string orderId)
         {
-            var webRequest = (HttpWebRequest)WebRequest.Create(new Uri(String.Format("https://webservice.yourpay.dk/v4/rebilling_customer?MerchantID={0}&subscriptioncode={1}&amount={2}&manual_capture=1&alternative_currency={3}&cartid={4}&MerchantID2={5}&amount2={6}", _masterMerchantId, ccrg,(int)(price*100), currency,orderId,_merchantId,(int)((price - _feeAmont) * 100))));
+            var webRequest = (HttpWebRequest)WebRequest.Create(new Uri(String.Format("https://webservice.yourpay.dk/v4/rebilling_customer?MerchantID={0}&subscriptioncode={1}&amount={2}&manual_capture=1&alternative_currency={3}&cartid={4}&MerchantID2={5}&amount2={6}", _masterMerchantId, ccrg,(int)(price*100), currency,orderId,_merchantId,(int)((price - _feeAmount) * 100))));
             webRequest.ContentType = "application/json";
             webRequest.Method = "POST";
             webRequest.Timeout = 15000;
@@ -116,7 +116,7 @@ namespace GarlaDor.Payment.Yourpay
                         YourpayResponse resp = new YourpayResponse(stream.ReadToEnd());
                         if (resp.Success)
                         {
-                            YourpayResponse chainedResp = await CaptureChainedPayment(resp.TransId.ToString(), price, resp.TransId2.ToString(), _feeAmont,resp.TimeId.ToString());
+                            YourpayResponse chainedResp = await CaptureChainedPayment(resp.TransId.ToString(), price, resp.TransId2.ToString(), _feeAmount,resp.TimeId.ToString());
                             if (!chainedResp.Success)
                                 return chainedResp;
                         }
@@ -191,7 +191,7 @@ namespace GarlaDor.Payment.Yourpay
                 if (json.ContainsKey("YourpayMasterMerchantId"))
                     _masterMerchantId = (string)json["YourpayMasterMerchantId"];
                 if (json.ContainsKey("YourpayFeeAmount"))
-                    _feeAmont = (decimal)(float)json["YourpayFeeAmount"];
+                    _feeAmount = (decimal)(float)json["YourpayFeeAmount"];
                 return true;
             }
             catch (Exception e)
@@ -201,7 +201,7 @@ namespace GarlaDor.Payment.Yourpay
             return false;
         }
 
-        public async void PerformPayment(Equipment.Equipment eq, PaymentResultCallback resCallbak)
+        public async void PerformPayment(Equipment.Equipment eq, PaymentResultCallback resCallback)
         {
             string orderId = Guid.NewGuid().ToString() + "-" + eq.RealMAC.ToString();
             string transId = Guid.NewGuid().ToString();
@@ -223,7 +223,7 @@ namespace GarlaDor.Payment.Yourpay
                 bool res = await CardDialog.ShowModal(_app);
                 if (!res)
                 {
-                    resCallbak?.Invoke(PaymentResult.Cancelled, orderId, transId, 0, "");
+                    resCallback?.Invoke(PaymentResult.Cancelled, orderId, transId, 0, "");
                     return;
                 }
 
@@ -242,11 +242,11 @@ namespace GarlaDor.Payment.Yourpay
                         }
                     }
                     else
-                        resCallbak?.Invoke(PaymentResult.Error, orderId, transId, 0, ""); 
+                        resCallback?.Invoke(PaymentResult.Error, orderId, transId, 0, ""); 
                 }
                 catch (Exception e)
                 {
-                    resCallbak?.Invoke(PaymentResult.Error, orderId, transId, 0, "");
+                    resCallback?.Invoke(PaymentResult.Error, orderId, transId, 0, "");
                     return;
                 }
                 if (CardDialog.SaveCard && !String.IsNullOrEmpty(ccrg))
@@ -286,7 +286,7 @@ namespace GarlaDor.Payment.Yourpay
                 {
                     if (!await PinDialog.ShowModal(_app))
                     {
-                        resCallbak?.Invoke(PaymentResult.Cancelled, orderId, transId, 0, "");
+                        resCallback?.Invoke(PaymentResult.Cancelled, orderId, transId, 0, "");
                         return;
                     }
                     await Task.Delay(300);
@@ -304,7 +304,7 @@ namespace GarlaDor.Payment.Yourpay
                     DlConfirmPay.CardEnding = "**** **** **** " + cardEnding.Substring(cardEnding.Length - 4); 
                     if (!await DlConfirmPay.ShowModal(_app))
                     {
-                        resCallbak?.Invoke(PaymentResult.Cancelled, orderId, transId, 0, "");
+                        resCallback?.Invoke(PaymentResult.Cancelled, orderId, transId, 0, "");
                         return;
                     }
                     var response = await TryToPayExistCard(ccrg, eq.Price, eq.Currency,orderId);
@@ -316,11 +316,11 @@ namespace GarlaDor.Payment.Yourpay
                             transId = response.TransId.ToString();
                         }
                         else
-                            resCallbak?.Invoke(PaymentResult.Error, orderId, transId, 0, "");
+                            resCallback?.Invoke(PaymentResult.Error, orderId, transId, 0, "");
                     }
                     catch (Exception e)
                     {
-                        resCallbak?.Invoke(PaymentResult.Error, orderId, transId, 0, "");
+                        resCallback?.Invoke(PaymentResult.Error, orderId, transId, 0, "");
                         return;
                     }
                 }
@@ -328,11 +328,11 @@ namespace GarlaDor.Payment.Yourpay
                 {
                     Preferences.Remove(Settings.CardEnding);
                     Preferences.Remove(Settings.CardData);
-                    resCallbak?.Invoke(PaymentResult.Cancelled, orderId, transId, 0, "");
+                    resCallback?.Invoke(PaymentResult.Cancelled, orderId, transId, 0, "");
                 }
             }
             if (success)
-                resCallbak?.Invoke(PaymentResult.Success, orderId, transId, _feeAmont, "");
+                resCallback?.Invoke(PaymentResult.Success, orderId, transId, _feeAmount, "");
         }
 
         public void RequestPaymentInstall()
