@@ -49,7 +49,7 @@ namespace GarlaDor
 
             if (_eq.Eq.CreditChargeList != null)
             {
-                foreach (string Name in _eq.Eq.CreditChargeList)
+                foreach (string amount in _eq.Eq.CreditChargeList)
                 {
                     layoutButton.Add(new StackLayout());
                     layoutButton[i].HorizontalOptions = LayoutOptions.Center;
@@ -115,11 +115,11 @@ namespace GarlaDor
 
             if (_eq.Eq.CreditChargeList != null)
             {
-                foreach (string Name in _eq.Eq.CreditChargeList)
+                foreach (string amount in _eq.Eq.CreditChargeList)
                 {
                     // Index i matches the constructor's loop, so labels line up with list entries
                     // only while CreditChargeList keeps the same count and order.
-                    labelButton[i].Text = lang.Native("Account") + string.Format(" {0:N} {1} ", decimal.Parse(Name, System.Globalization.CultureInfo.InvariantCulture), _eq.Eq.Currency);
+                    labelButton[i].Text = lang.Native("Account") + string.Format(" {0:N} {1} ", decimal.Parse(amount, System.Globalization.CultureInfo.InvariantCulture), _eq.Eq.Currency);
                     i++;
                 }
             }
@@ -157,7 +157,7 @@ namespace GarlaDor
 
             if (_eq.Eq.CreditChargeList != null)
             {
-                foreach (string Name in _eq.Eq.CreditChargeList)
+                foreach (string amount in _eq.Eq.CreditChargeList)
                 {
                     // The label shares grid cell 0,0 with the image; the left margin shifts the
                     // text past the icon, e.g. width 400 gives a margin of 190.

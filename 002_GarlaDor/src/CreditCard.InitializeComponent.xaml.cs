@@ -292,7 +292,7 @@ namespace GarlaDor {
 
             // The thumb, track and fill frames share the same color, radius and zero padding so
             // the slider reads as one continuous shape.
-            var border1 = new Frame {
+            var thumbFrame = new Frame {
                 CornerRadius = 25,
                 HasShadow = false,
                 BackgroundColor = (Color)Application.Current.Resources["GreenColor"],
@@ -305,9 +305,9 @@ namespace GarlaDor {
                     WidthRequest = 50
                 }
             };
-            sliderPayView.Thumb = border1;
+            sliderPayView.Thumb = thumbFrame;
 
-            var border2 = new Frame {
+            var trackBarFrame = new Frame {
                 CornerRadius = 25,
                 HasShadow = false,
                 BackgroundColor = (Color)Application.Current.Resources["GreenColor"],
@@ -319,15 +319,15 @@ namespace GarlaDor {
                     TextColor = Color.Black,
                 }
             };
-            sliderPayView.TrackBar = border2;
+            sliderPayView.TrackBar = trackBarFrame;
 
-            var border3 = new Frame {
+            var fillBarFrame = new Frame {
                 CornerRadius = 25,
                 HasShadow = false,
                 BackgroundColor = (Color)Application.Current.Resources["GreenColor"],
                 Padding = new Thickness (0)
             };
-            sliderPayView.FillBar = border3;
+            sliderPayView.FillBar = fillBarFrame;
 
             sliderPay.Children.Add (sliderPayView);
 

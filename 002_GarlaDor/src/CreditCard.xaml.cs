@@ -148,14 +148,14 @@ namespace GarlaDor
         {
             // Prefix and length patterns for the accepted card formats. A number matches if any
             // one pattern matches.
-            Regex regx5 = new Regex("^4[0-9]{12}(?:[0-9]{3})?$");
-            Regex regx4 = new Regex("^5[1-5][0-9]{14}$");
-            Regex regx3 = new Regex("^3[47][0-9]{13}$");
-            Regex regx2 = new Regex("^3(?:0[0-5]|[68][0-9])[0-9]{11}$");
-            Regex regx1 = new Regex("^6(?:011|5[0-9]{2})[0-9]{12}$");
-            Regex regx0 = new Regex("^(?:2131|1800|35\\d{3})\\d{11}$");
+            Regex visa = new Regex("^4[0-9]{12}(?:[0-9]{3})?$");
+            Regex masterCard = new Regex("^5[1-5][0-9]{14}$");
+            Regex amex = new Regex("^3[47][0-9]{13}$");
+            Regex dinersClub = new Regex("^3(?:0[0-5]|[68][0-9])[0-9]{11}$");
+            Regex discover = new Regex("^6(?:011|5[0-9]{2})[0-9]{12}$");
+            Regex jcb = new Regex("^(?:2131|1800|35\\d{3})\\d{11}$");
 
-            if ((regx5.Match(cardNo).Success) || (regx4.Match(cardNo).Success) || (regx3.Match(cardNo).Success) || (regx2.Match(cardNo).Success) || (regx1.Match(cardNo).Success) || (regx0.Match(cardNo).Success)) return true;
+            if ((visa.Match(cardNo).Success) || (masterCard.Match(cardNo).Success) || (amex.Match(cardNo).Success) || (dinersClub.Match(cardNo).Success) || (discover.Match(cardNo).Success) || (jcb.Match(cardNo).Success)) return true;
             return false;
 
         }

@@ -83,8 +83,8 @@ namespace GarlaDor
             updateTimer.Elapsed += UpdateTimer_Elapsed;
             updateTimer.Enabled = true;
 
-            TapGestureRecognizer tgc = new TapGestureRecognizer();
-            tgc.Tapped += async (s, e) =>
+            TapGestureRecognizer continueTapped = new TapGestureRecognizer();
+            continueTapped.Tapped += async (s, e) =>
             {
                 if (pickerPrice.IsVisible)
                 {
@@ -115,10 +115,10 @@ namespace GarlaDor
                     else SetBusy(false, "", "", false);
                 }
             };
-            btnContinue.GestureRecognizers.Add(tgc);
+            btnContinue.GestureRecognizers.Add(continueTapped);
 
-            TapGestureRecognizer tgcs = new TapGestureRecognizer();
-            tgcs.Tapped += async (s, e) =>
+            TapGestureRecognizer unlockTapped = new TapGestureRecognizer();
+            unlockTapped.Tapped += async (s, e) =>
             {
                 // Unlock equipment without money, also outside the opening hours
                 if (_eq.Eq.Status == Equipment.EquipmentStatus.Enabled && _eq.Eq.Connectable)
@@ -146,10 +146,10 @@ namespace GarlaDor
                     else SetBusy(false, "", "", false);
                 }
             };
-            btnUnlock.GestureRecognizers.Add(tgcs);
+            btnUnlock.GestureRecognizers.Add(unlockTapped);
 
-            TapGestureRecognizer tgspm = new TapGestureRecognizer();
-            tgspm.Tapped += async (s, e) =>
+            TapGestureRecognizer selectMethodTapped = new TapGestureRecognizer();
+            selectMethodTapped.Tapped += async (s, e) =>
             {
                 // After credit is chosen, more credit is bought only when the balance is below the
                 // current price.
@@ -159,7 +159,7 @@ namespace GarlaDor
                     if (balance < _eq.Eq.Price) await performPayment.BuyCreditNowTask();
                 }
             };
-            imgSelectMethod.GestureRecognizers.Add(tgspm);
+            imgSelectMethod.GestureRecognizers.Add(selectMethodTapped);
 
             btnService.IsVisible = false;
         }

@@ -193,13 +193,13 @@ namespace GarlaDor
                 HeightRequest = 120,
                 Padding = new Thickness(10, 35, 10, 20)
             };
-            Image locationImage = new Image
+            Image equipmentImage = new Image
             {
                 Aspect = Aspect.AspectFit,
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
-            locationImage.SetBinding(Xamarin.Forms.Image.SourceProperty, "Image");
-            layoutImage.Children.Add(locationImage);
+            equipmentImage.SetBinding(Xamarin.Forms.Image.SourceProperty, "Image");
+            layoutImage.Children.Add(equipmentImage);
             detailArea.Children.Add(layoutImage);
 
             layoutText = new StackLayout

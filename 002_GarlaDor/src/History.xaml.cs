@@ -44,9 +44,9 @@ namespace GarlaDor
 			
 			_records.Clear();
 
-			var goodsOut = await BackendService.FetchTransHistory(CrossDeviceInfo.Current.Id);
+			var transactions = await BackendService.FetchTransHistory(CrossDeviceInfo.Current.Id);
 
-			foreach (var record in goodsOut)
+			foreach (var record in transactions)
 			{
 				 _records.Add(record);
 			}

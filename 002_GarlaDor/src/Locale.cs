@@ -113,12 +113,12 @@ namespace GarlaDor
         {
             // Normalizes "pt_BR" to "pt-BR" and returns "pt"; a value without a separator is
             // returned whole.
-            var dashIndex = platformCultureString.Replace("_", "-");
-            if (dashIndex.IndexOf("-", StringComparison.Ordinal) == -1)
+            var cultureName = platformCultureString.Replace("_", "-");
+            if (cultureName.IndexOf("-", StringComparison.Ordinal) == -1)
             {
-                return dashIndex;
+                return cultureName;
             }
-            return dashIndex.Split("-".ToCharArray())[0];
+            return cultureName.Split("-".ToCharArray())[0];
         }
     }
 }

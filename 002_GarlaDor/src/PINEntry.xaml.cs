@@ -283,10 +283,10 @@ namespace GarlaDor
 			ed1.Text = "";
 
 			// If no modal dialogs are showing, give focus to control
-			var dialogPage = PopupNavigation.Instance.PopupStack;
+			var popupStack = PopupNavigation.Instance.PopupStack;
 			// Focus is only taken while no Rg popup is open, so the keyboard does not come up over
 			// a dialog.
-			if (dialogPage.Count == 0)
+			if (popupStack.Count == 0)
 			{
 				ed1.Focus ();
 			}

@@ -215,14 +215,14 @@ namespace GarlaDor
         public void UpdateCardText()
         {
             string cardending = "cardending";
-            string password = null;
+            string cardText = null;
             SelectedProvider = Settings.GetPaymentMethod();
             if (Xamarin.Essentials.Preferences.ContainsKey(cardending) && Xamarin.Essentials.Preferences.Get(cardending, "") != "")
             {
-                password = "****" + Xamarin.Essentials.Preferences.Get(cardending, "").Substring(Xamarin.Essentials.Preferences.Get(cardending, "").Length - 4);
+                cardText = "****" + Xamarin.Essentials.Preferences.Get(cardending, "").Substring(Xamarin.Essentials.Preferences.Get(cardending, "").Length - 4);
             }
 
-            if ((SelectedProvider == Payment.PaymentProvider.CreditCard) && (password != SelectedText))
+            if ((SelectedProvider == Payment.PaymentProvider.CreditCard) && (cardText != SelectedText))
                 SetProvider();
         }
         /// <summary>

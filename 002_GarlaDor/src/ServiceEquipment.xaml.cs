@@ -165,12 +165,12 @@ namespace GarlaDor
             SetBusy(true, "Transaction in progress", "Please wait...", false);
 
             // Send the command
-            uint svcId = await _eq.SetCommand(cmd, value);
+            uint result = await _eq.SetCommand(cmd, value);
 
             SetBusy(false, "", "", false);
 
             // Return the result
-            return svcId;
+            return result;
         }
 
         private async void btnServiceOn_Clicked(object sender, EventArgs e)

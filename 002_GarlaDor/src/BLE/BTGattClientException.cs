@@ -4,8 +4,8 @@ namespace GarlaDor.BLE
 {
     internal class BTGattClientException : Exception
     {
-        public BTGattClientException(string ex)
-            : base(ex)
+        public BTGattClientException(string message)
+            : base(message)
         {
 
         }
@@ -13,8 +13,8 @@ namespace GarlaDor.BLE
 
     internal class BTGattClientTransactionException : BTGattClientException
     {
-        public BTGattClientTransactionException(string ex)
-            : base(ex)
+        public BTGattClientTransactionException(string message)
+            : base(message)
         {
         }
     }

@@ -296,32 +296,32 @@ namespace GarlaDor.Equipment
         //
         // Wrappers for serializing and deserializing data
         //
-        private byte[] getBytes(Request str)
+        private byte[] getBytes(Request req)
         {
             var ms = new MemoryStream();
             var bw = new BinaryWriter(ms);
 
-            bw.Write(str.Magic);
-            bw.Write(str.Dst);
-            bw.Write(str.Key1);
-            bw.Write((UInt32)str.Cmd);
-            bw.Write((UInt32)str.iVal);
-            bw.Write(str.Key2);
+            bw.Write(req.Magic);
+            bw.Write(req.Dst);
+            bw.Write(req.Key1);
+            bw.Write((UInt32)req.Cmd);
+            bw.Write((UInt32)req.iVal);
+            bw.Write(req.Key2);
 
             return ms.ToArray();
         }
 
         private Response fromBytes(byte[] arr)
         {
-            var str = new Response();
+            var resp = new Response();
             var br = new BinaryReader(new MemoryStream(arr));
 
-            str.Magic = br.ReadUInt32();
-            str.Src = br.ReadUInt64();
-            str.Key1 = br.ReadUInt64();
-            str.Sts = (EquipmentState)br.ReadUInt32();
-            str.Key2 = br.ReadUInt64();
-            return str;
+            resp.Magic = br.ReadUInt32();
+            resp.Src = br.ReadUInt64();
+            resp.Key1 = br.ReadUInt64();
+            resp.Sts = (EquipmentState)br.ReadUInt32();
+            resp.Key2 = br.ReadUInt64();
+            return resp;
         }
 
         public byte[] GetStatusRequest()
@@ -427,7 +427,7 @@ namespace GarlaDor.Equipment
             return getBytes(r);
         }
 
-        public byte[] GetServiceRequest(UInt32 srcId, UInt32 data)
+        public byte[] GetServiceRequest(UInt32 cmd, UInt32 data)
         {
             var r = new Request();
             byte[] destAddr = new byte[8] { 0, 0, 0, 0, 0, 0, 0, 0 };
@@ -435,7 +435,7 @@ namespace GarlaDor.Equipment
 
             r.Magic = AdvPkgMagicNew;
             r.Dst = BitConverter.ToUInt64(destAddr, 0);
-            r.Cmd = (EquipmentCommand)srcId;
+            r.Cmd = (EquipmentCommand)cmd;
             r.iVal = (Int32)data;
             r.Key1 = this.Key1;
             r.Key2 = this.Key2;

@@ -266,13 +266,13 @@ namespace GarlaDor.Equipment
 
                     DataSecurity.Decode(reader.BaseStream);
 
-                    uint np = reader.ReadUInt32();
+                    uint magic = reader.ReadUInt32();
 
-                    if (np == Equipment.AdvPkgMagic || np == Equipment.AdvPkgMagicNew)
+                    if (magic == Equipment.AdvPkgMagic || magic == Equipment.AdvPkgMagicNew)
                     {
-                        byte[] iArr = reader.ReadBytes(6);
-                        Array.Reverse(iArr);
-                        BLEAddress addr = new BLEAddress(iArr);
+                        byte[] macBytes = reader.ReadBytes(6);
+                        Array.Reverse(macBytes);
+                        BLEAddress addr = new BLEAddress(macBytes);
 
                         Equipment eq = equipts.Find(x => x.RealMAC.Equals(addr));
                         bool found = (eq != null);
@@ -284,7 +284,7 @@ namespace GarlaDor.Equipment
                             lock (equipts) equipts.Add(eq);
                         }
 
-                        eq.Connectable = (np == Equipment.AdvPkgMagicNew);
+                        eq.Connectable = (magic == Equipment.AdvPkgMagicNew);
                         eq.Guid = dev.Id;
                         eq.Rssi = dev.Rssi;
                         eq.LastSessionNo = BLEManager.Inst.SessionNo;

@@ -281,13 +281,13 @@ namespace GarlaDor.Payment
             try
             {
                 decryptor.TransformBlock(raw, 0, raw.Length, txt, 0);
-                JsonValue testJson = JsonValue.Parse(ASCIIEncoding.UTF8.GetString(txt).Replace("\0", ""));
-                if (testJson.ContainsKey("Magic"))
+                JsonValue cardJson = JsonValue.Parse(ASCIIEncoding.UTF8.GetString(txt).Replace("\0", ""));
+                if (cardJson.ContainsKey("Magic"))
                 {
-                    if ((string)testJson["Magic"] == "PayLikeCardId")
-                        cardId = (string)testJson["CardId"];
-                    else if ((string)testJson["Magic"] == "PayLikeTransId")
-                        transId = (string)testJson["TransId"];
+                    if ((string)cardJson["Magic"] == "PayLikeCardId")
+                        cardId = (string)cardJson["CardId"];
+                    else if ((string)cardJson["Magic"] == "PayLikeTransId")
+                        transId = (string)cardJson["TransId"];
                 }
             }
             catch (Exception)
@@ -297,10 +297,10 @@ namespace GarlaDor.Payment
             return true;
         }
 
-        public static void SetKeys(string apik, string pk)
+        public static void SetKeys(string apiKey, string publicKey)
         {
-            _apiKey = apik;
-            _publicKey = pk;
+            _apiKey = apiKey;
+            _publicKey = publicKey;
         }
 
         public async void PerformPayment(Equipment.Equipment eq, PaymentResultCallback resCallback)
@@ -341,7 +341,7 @@ namespace GarlaDor.Payment
                     return;
                 }
 
-                string ccrg = "";
+                string cardId = "";
                 PayLikeResponse resp = cardDialog.PayLikeResponse;
                 try
                 {
@@ -362,7 +362,7 @@ namespace GarlaDor.Payment
                             resp = await GetTransactionDetails(transId);
                             if (resp.Success)
                             {
-                                ccrg = resp.CardId;
+                                cardId = resp.CardId;
                                 cardEnding = resp.CardEnding;
                                 cardIssuerBin = resp.CardStart;
                             }
@@ -376,7 +376,7 @@ namespace GarlaDor.Payment
                     return;
                 }
 
-                if (success && cardDialog.SaveCard && !testTransaction && !string.IsNullOrEmpty(cardEnding) && (!string.IsNullOrEmpty(ccrg) || !string.IsNullOrEmpty(transId)))
+                if (success && cardDialog.SaveCard && !testTransaction && !string.IsNullOrEmpty(cardEnding) && (!string.IsNullOrEmpty(cardId) || !string.IsNullOrEmpty(transId)))
                 {
                     PINEntry pinEntry = new PINEntry();
                     pinEntry.Message = lang.Native("CreatePINCode");
@@ -397,7 +397,7 @@ namespace GarlaDor.Payment
                             {
                                 Preferences.Set(Settings.CardEnding, cardEnding);
                                 Preferences.Set(Settings.CardIssuerBin, cardIssuerBin);
-                                Preferences.Set(Settings.CardData, SaveCardId(pin1, ccrg, transId));
+                                Preferences.Set(Settings.CardData, SaveCardId(pin1, cardId, transId));
                             }
                         }
                     }
@@ -405,7 +405,7 @@ namespace GarlaDor.Payment
             }
             else
             {
-                string ccrg = "";
+                string cardId = "";
                 transId = "";
                 PINEntry pinEntry = new PINEntry(_eq, orderId);
                 pinEntry.CardEnding = "**** **** **** " + cardEnding.Substring(cardEnding.Length - 4);
@@ -418,8 +418,8 @@ namespace GarlaDor.Payment
                         return;
                     }
                     await Task.Delay(300);
-                    if (GetCardId(pinEntry.PIN, cardData, out ccrg, out transId) && 
-                        (!string.IsNullOrEmpty(ccrg) || !string.IsNullOrEmpty(transId)) || i <= 0)
+                    if (GetCardId(pinEntry.PIN, cardData, out cardId, out transId) && 
+                        (!string.IsNullOrEmpty(cardId) || !string.IsNullOrEmpty(transId)) || i <= 0)
                         break;
                     BackendService.LogEvent(SystemEvent.Debug(9000, "PayLike PerformPayment: Wrong pin code", orderId, _eq.Id));
                     string errMsgFmt = lang.Native("WrongPinCodeTryAgain");
@@ -427,7 +427,7 @@ namespace GarlaDor.Payment
                     var warningMsg = new InputAlertDialogBase(lang.Native("Error"), errMsg);
                     warningMsg.ShowPopup();
                 }
-                if (!string.IsNullOrEmpty(ccrg) || !string.IsNullOrEmpty(transId))
+                if (!string.IsNullOrEmpty(cardId) || !string.IsNullOrEmpty(transId))
                 {
                     ConfirmPay cp = new ConfirmPay(_eq, orderId);
                     cp.CardEnding = "**** **** **** " + cardEnding.Substring(cardEnding.Length - 4);
@@ -440,8 +440,8 @@ namespace GarlaDor.Payment
                     try
                     {
                         PayLikeResponse resp;
-                        if (!string.IsNullOrEmpty(ccrg))
-                            resp = await TryToPayExistCard(ccrg, _eq.Price, _eq.Currency, orderId);
+                        if (!string.IsNullOrEmpty(cardId))
+                            resp = await TryToPayExistCard(cardId, _eq.Price, _eq.Currency, orderId);
                         else
                             resp = await TryToPayFromPrevTrans(transId, _eq.Price, _eq.Currency, orderId);
                         if (resp.Success)

@@ -134,12 +134,12 @@ namespace GarlaDor.Payment
                     }
 
                 }
-                catch (Exception exx)
+                catch (Exception ex)
                 {
                     // Parse failures are logged and polling continues, so a malformed reply never
                     // ends the dialog.
-                    GarlaDor.Equipment.BackendService.LogEvent(SystemEvent.Debug(9002, "PayLikePopup _resTimer_Elapsed: " + exx.Message, _orderId, _eq.Id));
-                    Console.WriteLine(".....parse error..." + exx);
+                    GarlaDor.Equipment.BackendService.LogEvent(SystemEvent.Debug(9002, "PayLikePopup _resTimer_Elapsed: " + ex.Message, _orderId, _eq.Id));
+                    Console.WriteLine(".....parse error..." + ex);
                 }
             });
         }

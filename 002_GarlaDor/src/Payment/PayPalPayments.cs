@@ -49,8 +49,8 @@ namespace GarlaDor.Payment
                     // The checkout page is addressed by the order id as its token. The approve and
                     // cancel addresses are the same ones sent as return_url and cancel_url when
                     // the order is created.
-                    PayPalPopup ppp = new PayPalPopup(BaseURL + "/checkoutnow?token=" + orderId, ApproveURL, CancelURL);
-                    if (!await ppp.ShowModal(_app))
+                    PayPalPopup payPalPopup = new PayPalPopup(BaseURL + "/checkoutnow?token=" + orderId, ApproveURL, CancelURL);
+                    if (!await payPalPopup.ShowModal(_app))
                     {
                         // The order id goes back with Cancelled even though nothing was captured.
                         resCallback?.Invoke(PaymentResult.Cancelled, orderId, transactionNo, 0M, "");

@@ -56,9 +56,9 @@ namespace GarlaDor.Resources
             // Bound before filling, so the ObservableCollection reports each added entry to the
             // list view.
             SelectList.ItemsSource = _list;
-            foreach (var coin in list)
+            foreach (var text in list)
             {
-                _list.Add(new List() { listText = coin });
+                _list.Add(new List() { listText = text });
             }
             this.SetContent();
         }

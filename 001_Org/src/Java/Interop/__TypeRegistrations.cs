@@ -21,8 +21,8 @@ namespace Java.Interop {
 		/// </summary>
 		static Type Lookup (string[] mappings, string javaType)
 		{
-			var type = TypeManager.LookupTypeMapping (mappings, javaType);
-			return type == null ? null : Type.GetType (type);
+			var typeName = TypeManager.LookupTypeMapping (mappings, javaType);
+			return typeName == null ? null : Type.GetType (typeName);
 		}
 	}
 }
