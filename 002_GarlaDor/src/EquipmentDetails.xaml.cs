@@ -276,7 +276,7 @@ namespace GarlaDor
         /// </summary>
         private void SetBusy(bool busy, string msg1, string msg2, bool cancel)
         {
-            Rectangle rect = new Rectangle(0.5, (btnLayout.Y + layoutText.Y + (actInd.Height / 2.0) + 35.0) / detailView.Height, -1, -1);
+            Rectangle rect = new Rectangle(0.5, (btnLayout.Y + layoutText.Y + (actInd.Height / 2.0) + 35.0) / detailView.Height, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
             AbsoluteLayout.SetLayoutBounds(actInd, rect);
             actIndBackground.IsVisible = busy;
             actInd.IsVisible = busy;

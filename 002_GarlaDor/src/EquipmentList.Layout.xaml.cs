@@ -18,11 +18,11 @@ namespace GarlaDor
         private void SetBusy(bool busy, string msg1, string msg2, bool cancel)
         {
             // Y is proportional: the pixel offset below btnLayout and layoutText is divided by
-            // detailView.Height. Width and height of -1 keep the spinner's own size.
+            // detailView.Height. Width and height of AutoSize keep the spinner's own size.
             Rectangle rect = new Rectangle(0.5,
             ((btnLayout.Y + layoutText.Y + actInd.Height / 2 + 35) / detailView.Height),
-            -1,
-            -1);
+            AbsoluteLayout.AutoSize,
+            AbsoluteLayout.AutoSize);
             AbsoluteLayout.SetLayoutBounds(actInd, rect);
             actIndBackground.IsVisible = busy;
             actInd.IsVisible = busy;

@@ -94,7 +94,7 @@ namespace GarlaDor
             {
                 _resCallback(PaymentResult.Error, p0.OrderId, "", decimal.Zero, $"MP Error Code: {p0.ErrorCode} ({p0.ErrorMessage})");
                 // _eq is the equipment from the latest PerformPayment call.
-                BackendService.LogEvent(SystemEvent.Debug(9001, $"MP Error Code: {p0.ErrorCode} ({p0.ErrorMessage})", p0.OrderId, _eq.Id));
+                BackendService.LogEvent(SystemEvent.Debug(SystemEvent.MobilePayEvent, $"MP Error Code: {p0.ErrorCode} ({p0.ErrorMessage})", p0.OrderId, _eq.Id));
             }
 
         }
@@ -112,7 +112,7 @@ namespace GarlaDor
                 // The amount is always reported as zero. The JSON describes only the payment type,
                 // provider and format version.
                 _resCallback(PaymentResult.Success, p0.OrderId, p0.TransactionId , decimal.Zero, paymentDataJson.ToString());
-                BackendService.LogEvent(SystemEvent.Debug(9001, $"OK. TID:{p0.TransactionId}", p0.OrderId, _eq.Id));
+                BackendService.LogEvent(SystemEvent.Debug(SystemEvent.MobilePayEvent, $"OK. TID:{p0.TransactionId}", p0.OrderId, _eq.Id));
             }
         }
     }

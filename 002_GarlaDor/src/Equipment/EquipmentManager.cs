@@ -72,17 +72,17 @@ namespace GarlaDor.Equipment
 
                 if (eq.Type == EquipmentType.ClickOnce)
                 {
-                    writer.Write((byte)2);
+                    writer.Write((byte)EquipmentCommand.ClickOnce);
                     writer.Write((byte)0x77); // Normal duration
                 }
                 else if (eq.Type == EquipmentType.PayMoney)
                 {
-                    writer.Write((byte)3);
+                    writer.Write((byte)EquipmentCommand.PayMoney);
                     writer.Write((byte)((double)eq.Price / 0.5));
                 }
                 else if (eq.Type == EquipmentType.PayWithCoins)
                 {
-                    writer.Write((byte)6);
+                    writer.Write((byte)EquipmentCommand.PayWithCoins);
                     writer.Write((byte)((double)eq.Price / 0.5));
                 }
 

@@ -67,7 +67,7 @@ namespace GarlaDor.Payment
             }
             catch (WebException ex)
             {
-                BackendService.LogEvent(SystemEvent.Debug(9002, "PayLike GetTransactionDetails: " + ex.Message, transId, _eq.Id));
+                BackendService.LogEvent(SystemEvent.Debug(SystemEvent.ExceptionEvent, "PayLike GetTransactionDetails: " + ex.Message, transId, _eq.Id));
                 Console.WriteLine(".....no connection..." + ex.ToString());
             };
 
@@ -108,7 +108,7 @@ namespace GarlaDor.Payment
             }
             catch(WebException ex)
             {
-                BackendService.LogEvent(SystemEvent.Debug(9002, "PayLike CapturePayment: " + ex.Message, "", _eq.Id));
+                BackendService.LogEvent(SystemEvent.Debug(SystemEvent.ExceptionEvent, "PayLike CapturePayment: " + ex.Message, "", _eq.Id));
                 Console.WriteLine(".....no connection..." + ex.ToString());
             };
 
@@ -163,7 +163,7 @@ namespace GarlaDor.Payment
             }
             catch (WebException ex)
             {
-                BackendService.LogEvent(SystemEvent.Debug(9002, "PayLike TryToPayExistCard: " + ex.Message, orderId, _eq.Id));
+                BackendService.LogEvent(SystemEvent.Debug(SystemEvent.ExceptionEvent, "PayLike TryToPayExistCard: " + ex.Message, orderId, _eq.Id));
                 Console.WriteLine(".....no connection..." + ex.ToString());
             };
 
@@ -218,7 +218,7 @@ namespace GarlaDor.Payment
             }
             catch (WebException ex)
             {
-                BackendService.LogEvent(SystemEvent.Debug(9002, "PayLike TryToPayFromPrevTrans: " + ex.Message, orderId, _eq.Id));
+                BackendService.LogEvent(SystemEvent.Debug(SystemEvent.ExceptionEvent, "PayLike TryToPayFromPrevTrans: " + ex.Message, orderId, _eq.Id));
                 Console.WriteLine(".....no connection..." + ex.ToString());
             };
             
@@ -336,7 +336,7 @@ namespace GarlaDor.Payment
                 PayLikePopup cardDialog = new PayLikePopup(_eq, orderId);
                 if (!await cardDialog.ShowModal(_app))
                 {
-                    BackendService.LogEvent(SystemEvent.Debug(9000, "PayLike PerformPayment: Payment cancelled PayLikePopup", orderId, _eq.Id));
+                    BackendService.LogEvent(SystemEvent.Debug(SystemEvent.PayLikeEvent, "PayLike PerformPayment: Payment cancelled PayLikePopup", orderId, _eq.Id));
                     resCallback?.Invoke(PaymentResult.Cancelled, orderId, transId, decimal.Zero, "");
                     return;
                 }
@@ -413,7 +413,7 @@ namespace GarlaDor.Payment
                 {
                     if (!await pinEntry.ShowModal(_app))
                     {
-                        BackendService.LogEvent(SystemEvent.Debug(9000, "PayLike PerformPayment: Payment cancelled pin entry", orderId, _eq.Id));
+                        BackendService.LogEvent(SystemEvent.Debug(SystemEvent.PayLikeEvent, "PayLike PerformPayment: Payment cancelled pin entry", orderId, _eq.Id));
                         resCallback?.Invoke(PaymentResult.Cancelled, orderId, transId, decimal.Zero, "");
                         return;
                     }
@@ -421,7 +421,7 @@ namespace GarlaDor.Payment
                     if (GetCardId(pinEntry.PIN, cardData, out cardId, out transId) && 
                         (!string.IsNullOrEmpty(cardId) || !string.IsNullOrEmpty(transId)) || i <= 0)
                         break;
-                    BackendService.LogEvent(SystemEvent.Debug(9000, "PayLike PerformPayment: Wrong pin code", orderId, _eq.Id));
+                    BackendService.LogEvent(SystemEvent.Debug(SystemEvent.PayLikeEvent, "PayLike PerformPayment: Wrong pin code", orderId, _eq.Id));
                     string errMsgFmt = lang.Native("WrongPinCodeTryAgain");
                     string errMsg = String.Format(errMsgFmt, i);
                     var warningMsg = new InputAlertDialogBase(lang.Native("Error"), errMsg);
@@ -433,7 +433,7 @@ namespace GarlaDor.Payment
                     cp.CardEnding = "**** **** **** " + cardEnding.Substring(cardEnding.Length - 4);
                     if (!await cp.ShowModal(_app))
                     {
-                        BackendService.LogEvent(SystemEvent.Debug(9000, "PayLike PerformPayment: Payment cancelled confirm pay", orderId, _eq.Id));
+                        BackendService.LogEvent(SystemEvent.Debug(SystemEvent.PayLikeEvent, "PayLike PerformPayment: Payment cancelled confirm pay", orderId, _eq.Id));
                         resCallback?.Invoke(PaymentResult.Cancelled, orderId, transId, decimal.Zero, "");
                         return;
                     }
@@ -465,7 +465,7 @@ namespace GarlaDor.Payment
                     Preferences.Remove(Settings.CardEnding);
                     Preferences.Remove(Settings.CardData);
                     Preferences.Remove(Settings.CardIssuerBin);
-                    BackendService.LogEvent(SystemEvent.Debug(9000, "PayLike PerformPayment: Payment cancelled no valid card data", orderId, _eq.Id));
+                    BackendService.LogEvent(SystemEvent.Debug(SystemEvent.PayLikeEvent, "PayLike PerformPayment: Payment cancelled no valid card data", orderId, _eq.Id));
                     resCallback?.Invoke(PaymentResult.Cancelled, orderId, transId, decimal.Zero, "");
                 }
             }
@@ -473,7 +473,7 @@ namespace GarlaDor.Payment
             if (success)
             {
                 JsonObject paymentDetails = new JsonObject();
-                paymentDetails.Add("PaymentType", 2);
+                paymentDetails.Add("PaymentType", (int)PaymentType.CreditCard);
                 paymentDetails.Add("IssuerBin", cardIssuerBin);
                 paymentDetails.Add("PanNo", cardEnding);
                 resCallback?.Invoke(PaymentResult.Success, orderId, transId, decimal.Zero, paymentDetails.ToString());

@@ -42,7 +42,7 @@ namespace GarlaDor.Payment
             {
                 this.CustomBackButtonAction = () =>
                 {
-                    GarlaDor.Equipment.BackendService.LogEvent(SystemEvent.Debug(9000, "PayLikePopup CustomBackButtonAction", _orderId, _eq.Id));
+                    GarlaDor.Equipment.BackendService.LogEvent(SystemEvent.Debug(SystemEvent.PayLikeEvent, "PayLikePopup CustomBackButtonAction", _orderId, _eq.Id));
                     _dialogOk = false;
                     waitHandle.Set();  // wake it up or open it up.
                 };
@@ -138,7 +138,7 @@ namespace GarlaDor.Payment
                 {
                     // Parse failures are logged and polling continues, so a malformed reply never
                     // ends the dialog.
-                    GarlaDor.Equipment.BackendService.LogEvent(SystemEvent.Debug(9002, "PayLikePopup _resTimer_Elapsed: " + ex.Message, _orderId, _eq.Id));
+                    GarlaDor.Equipment.BackendService.LogEvent(SystemEvent.Debug(SystemEvent.ExceptionEvent, "PayLikePopup _resTimer_Elapsed: " + ex.Message, _orderId, _eq.Id));
                     Console.WriteLine(".....parse error..." + ex);
                 }
             });

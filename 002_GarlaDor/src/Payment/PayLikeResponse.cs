@@ -52,7 +52,7 @@ namespace GarlaDor.Payment
                 Success = false;
             }
             if (!Success)
-                BackendService.LogEvent(SystemEvent.Debug(9002, "PayLikeResponse: " + (int)status + " " + resp, "", eq != null ? eq.Id : 0));
+                BackendService.LogEvent(SystemEvent.Debug(SystemEvent.ExceptionEvent, "PayLikeResponse: " + (int)status + " " + resp, "", eq != null ? eq.Id : 0));
         }
     }
 }

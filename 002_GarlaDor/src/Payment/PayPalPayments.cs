@@ -152,7 +152,7 @@ namespace GarlaDor.Payment
                         // The token itself is kept out of the log; only the full response is
                         // logged, and only when it has no token.
                         string logText = node.ContainsKey("access_token") ? "access_token received" : node.ToString();
-                        BackendService.LogEvent(SystemEvent.Debug(9003, "GetAuthToken: " + logText, "", eq.Id));
+                        BackendService.LogEvent(SystemEvent.Debug(SystemEvent.PayPalEvent, "GetAuthToken: " + logText, "", eq.Id));
                         if (node.ContainsKey("access_token"))
                         {
                             string token = (string)node["access_token"];
@@ -166,7 +166,7 @@ namespace GarlaDor.Payment
             }
             catch (WebException e)
             {
-                BackendService.LogEvent(SystemEvent.Debug(9002, "PayPal: GetAuthToken" + e.Message, "", eq.Id));
+                BackendService.LogEvent(SystemEvent.Debug(SystemEvent.ExceptionEvent, "PayPal: GetAuthToken" + e.Message, "", eq.Id));
                 Console.WriteLine(".....no connection..." + e.ToString());
             }
 
@@ -224,7 +224,7 @@ namespace GarlaDor.Payment
                     {
                         string responseData = reader.ReadToEnd();
                         JsonValue node = JsonValue.Parse(responseData);
-                        BackendService.LogEvent(SystemEvent.Debug(9003, "CreateOrder: " + node.ToString(), "", eq.Id));
+                        BackendService.LogEvent(SystemEvent.Debug(SystemEvent.PayPalEvent, "CreateOrder: " + node.ToString(), "", eq.Id));
                         if (node.ContainsKey("id"))
                         {
                             return (string)node["id"];
@@ -234,7 +234,7 @@ namespace GarlaDor.Payment
             }
             catch (WebException e)
             {
-                BackendService.LogEvent(SystemEvent.Debug(9002, "PayPal: CreateOrder" + e.Message, "", 0));
+                BackendService.LogEvent(SystemEvent.Debug(SystemEvent.ExceptionEvent, "PayPal: CreateOrder" + e.Message, "", 0));
                 Console.WriteLine(".....no connection..." + e.ToString());
             }
             return "";
@@ -261,7 +261,7 @@ namespace GarlaDor.Payment
                     {
                         string responseData = reader.ReadToEnd();
                         JsonValue node = JsonValue.Parse(responseData);
-                        BackendService.LogEvent(SystemEvent.Debug(9003, "GetDetails: " + node.ToString(), "", eq.Id));
+                        BackendService.LogEvent(SystemEvent.Debug(SystemEvent.PayPalEvent, "GetDetails: " + node.ToString(), "", eq.Id));
                         if (node.ContainsKey("status"))
                         {
                             return (string)node["status"];
@@ -271,7 +271,7 @@ namespace GarlaDor.Payment
             }
             catch (WebException e)
             {
-                BackendService.LogEvent(SystemEvent.Debug(9002, "PayPal: GetDetails" + e.Message, "", 0));
+                BackendService.LogEvent(SystemEvent.Debug(SystemEvent.ExceptionEvent, "PayPal: GetDetails" + e.Message, "", 0));
                 Console.WriteLine(".....no connection..." + e.ToString());
             }
             return "";
@@ -299,7 +299,7 @@ namespace GarlaDor.Payment
                     {
                         string responseData = reader.ReadToEnd();
                         JsonValue node = JsonValue.Parse(responseData);
-                        BackendService.LogEvent(SystemEvent.Debug(9003, "CapturePayment: " + node.ToString(), "", eq.Id));
+                        BackendService.LogEvent(SystemEvent.Debug(SystemEvent.PayPalEvent, "CapturePayment: " + node.ToString(), "", eq.Id));
                         if (node.ContainsKey("status"))
                         {
                             return (string)node["status"];
@@ -309,7 +309,7 @@ namespace GarlaDor.Payment
             }
             catch (WebException e)
             {
-                BackendService.LogEvent(SystemEvent.Debug(9002, "PayPal: CreateOrder" + e.Message, "", 0));
+                BackendService.LogEvent(SystemEvent.Debug(SystemEvent.ExceptionEvent, "PayPal: CreateOrder" + e.Message, "", 0));
                 Console.WriteLine(".....no connection..." + e.ToString());
             }
             return "";

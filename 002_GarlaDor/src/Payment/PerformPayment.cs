@@ -101,7 +101,7 @@ namespace GarlaDor.Payment
             {
                 if (!await EquipmentManager.Inst.EstablishConnection(_eq.Eq))
                 {
-                    BackendService.LogEvent(SystemEvent.Error(16, "Could Not Connect", "", _eq.Eq.Id));
+                    BackendService.LogEvent(SystemEvent.Error(SystemEvent.ConnToEqFailed, "Could Not Connect", "", _eq.Eq.Id));
                     InputAlertDialogBase alert = new InputAlertDialogBase(lang.Native("Error"), lang.Native("CouldNotConnect"));
                     alert.ShowPopup();
                     return false;
@@ -166,7 +166,7 @@ namespace GarlaDor.Payment
                                     // changed state while the user was paying.
                                     if (await EquipmentManager.Inst.UpdateEquipmentStatus(_eq.Eq) == false)
                                     {
-                                        BackendService.LogEvent(SystemEvent.Error(16, "Could NOT Get Status", "", _eq.Eq.Id));
+                                        BackendService.LogEvent(SystemEvent.Error(SystemEvent.ConnToEqFailed, "Could NOT Get Status", "", _eq.Eq.Id));
 
                                         InputAlertDialogBase alert = new InputAlertDialogBase("Info", lang.Native("CouldNotConnect"));
                                         alert.ShowPopup();
@@ -251,7 +251,7 @@ namespace GarlaDor.Payment
 
                                     if (await EquipmentManager.Inst.UpdateEquipmentStatus(_eq.Eq) == false)
                                     {
-                                        BackendService.LogEvent(SystemEvent.Error(16, "Could NOT Get Status", "", _eq.Eq.Id));
+                                        BackendService.LogEvent(SystemEvent.Error(SystemEvent.ConnToEqFailed, "Could NOT Get Status", "", _eq.Eq.Id));
                                         Device.BeginInvokeOnMainThread(async () =>
                                         {
                                             InputAlertDialogBase alert = new InputAlertDialogBase(lang.Native("Error"), lang.Native("EquipmentNotStarted") + "\n\r\n\r" + lang.Native("ConnectionLostMoneySaved"));
@@ -357,7 +357,7 @@ namespace GarlaDor.Payment
                     return false;
             }
 
-            BackendService.LogEvent(SystemEvent.Info(6003, "using "+Provider.ToString(), "", _eq.Eq.Id));
+            BackendService.LogEvent(SystemEvent.Info(SystemEvent.PaymentInit, "using "+Provider.ToString(), "", _eq.Eq.Id));
 
             SetBusy?.Invoke(true, lang.Native("ProcessingPayment"), "", false);
             // The payment runs asynchronously and its result arrives in PaymentResultCallb.
@@ -381,7 +381,7 @@ namespace GarlaDor.Payment
                     InputAlertDialogBase alert = new InputAlertDialogBase(lang.Native("Error"), lang.Native("PaymentCancelled"));
                     alert.ShowPopup();
                     Analytics.TrackEvent("PaymentCancelled");
-                    BackendService.LogEvent(SystemEvent.Info(6005, "Cancelled", orderId, _eq.Eq.Id));
+                    BackendService.LogEvent(SystemEvent.Info(SystemEvent.PaymentFailure, "Cancelled", orderId, _eq.Eq.Id));
                 }
                 );
             }
@@ -393,7 +393,7 @@ namespace GarlaDor.Payment
                     InputAlertDialogBase alert = new InputAlertDialogBase(lang.Native("Error"), lang.Native("PaymentError"));
                     alert.ShowPopup();
                     Analytics.TrackEvent("PaymentError");
-                    BackendService.LogEvent(SystemEvent.Error(6005, msg, orderId, _eq.Eq.Id));
+                    BackendService.LogEvent(SystemEvent.Error(SystemEvent.PaymentFailure, msg, orderId, _eq.Eq.Id));
 
                     if (!string.IsNullOrEmpty(msg))
                     {
@@ -410,7 +410,7 @@ namespace GarlaDor.Payment
                 }
                 );
                 Analytics.TrackEvent("PaymentSuccess");
-                BackendService.LogEvent(SystemEvent.Info(6004, "TID:" + transId, orderId, _eq.Eq.Id));
+                BackendService.LogEvent(SystemEvent.Info(SystemEvent.PaymentComplete, "TID:" + transId, orderId, _eq.Eq.Id));
 
                 // If the transaction cannot be recorded, the machine is not started and the price
                 // goes back to credit as after a failed start.
@@ -425,7 +425,7 @@ namespace GarlaDor.Payment
 
                 if (_eq.Eq.Connectable)
                 {
-                    BackendService.LogEvent(SystemEvent.Info(6006, _eq.Eq.Type.ToString(), orderId, _eq.Eq.Id));
+                    BackendService.LogEvent(SystemEvent.Info(SystemEvent.StartEquipmentSent, _eq.Eq.Type.ToString(), orderId, _eq.Eq.Id));
                     // Stays NoConnection for machine types not listed below, which leads to the
                     // refund path.
                     EquipmentResponse response = EquipmentResponse.NoConnection;
@@ -473,13 +473,13 @@ namespace GarlaDor.Payment
             if (eq != null) { eq.RequestState = EquipmentState.None; };
             if (response == EquipmentResponse.Ok)
             {
-                BackendService.LogEvent(SystemEvent.Info(6007, "Command OK", "", _eq.Eq.Id));
+                BackendService.LogEvent(SystemEvent.Info(SystemEvent.StartEquipmentOk, "Command OK", "", _eq.Eq.Id));
                 Analytics.TrackEvent("EquipmentStarted");               
             }
             else
             {
                 Analytics.TrackEvent("EquipmentNotStarted");
-                BackendService.LogEvent(SystemEvent.Error(6008, response.ToString(), "", _eq.Eq.Id));
+                BackendService.LogEvent(SystemEvent.Error(SystemEvent.StartEquipmentFailure, response.ToString(), "", _eq.Eq.Id));
 
                 await BackendService.RegisterFailure(eq, String.Format("{0}", ErrorCodes.NotStarted.ToString()));
                 // A negative price turns the credit payment into a refund. For example, a price of
@@ -599,7 +599,7 @@ namespace GarlaDor.Payment
                     break;
             }
 
-            BackendService.LogEvent(SystemEvent.Info(6003, "BuyCredit using " + buyProvider.ToString(), "", _eq.Eq.Id));
+            BackendService.LogEvent(SystemEvent.Info(SystemEvent.PaymentInit, "BuyCredit using " + buyProvider.ToString(), "", _eq.Eq.Id));
 
             SetBusy?.Invoke(true, lang.Native("ProcessingPayment"), "", false);
             PaymentProxy.PerformPayment(buyProvider, _creditEq, BuyCreditResult);
@@ -619,7 +619,7 @@ namespace GarlaDor.Payment
                     InputAlertDialogBase alert = new InputAlertDialogBase(lang.Native("Error"), lang.Native("PaymentCancelled"));
                     alert.ShowPopup();
                     Analytics.TrackEvent("PaymentCancelled");
-                    BackendService.LogEvent(SystemEvent.Info(6005, "BuyCredit cancelled", orderId, _eq.Eq.Id));
+                    BackendService.LogEvent(SystemEvent.Info(SystemEvent.PaymentFailure, "BuyCredit cancelled", orderId, _eq.Eq.Id));
                 }
                 );
                 // This completes outside the main-thread block, so the waiting flow may resume
@@ -634,7 +634,7 @@ namespace GarlaDor.Payment
                     InputAlertDialogBase alert = new InputAlertDialogBase(lang.Native("Error"), lang.Native("PaymentError"));
                     alert.ShowPopup();
                     Analytics.TrackEvent("PaymentError");
-                    BackendService.LogEvent(SystemEvent.Error(6005, "BuyCredit", orderId, _eq.Eq.Id));
+                    BackendService.LogEvent(SystemEvent.Error(SystemEvent.PaymentFailure, "BuyCredit", orderId, _eq.Eq.Id));
                     if (!string.IsNullOrEmpty(msg))
                     {
                         await BackendService.RegisterFailure(_creditEq, msg);
@@ -650,19 +650,19 @@ namespace GarlaDor.Payment
                     SetBusy?.Invoke(true, lang.Native("Executing"), lang.Native("PleaseWait"), false);
                 }
                 );
-                BackendService.LogEvent(SystemEvent.Info(6004, "BuyCredit TID:" + transId, orderId, _eq.Eq.Id));
+                BackendService.LogEvent(SystemEvent.Info(SystemEvent.PaymentComplete, "BuyCredit TID:" + transId, orderId, _eq.Eq.Id));
 
                 // A failed credit registration is only logged. The completion source is still set
                 // to true, and the next balance check in DoPayment decides whether to continue.
                 if (await BackendService.RegisterCreditTransaction(_creditEq, orderId, transId, fee, msg))
                 {
                     Analytics.TrackEvent("CreditChargeSuccess");
-                    BackendService.LogEvent(SystemEvent.Info(6000, "OK. Amount:"+_creditEq.Price.ToString(), "", _eq.Eq.Id));
+                    BackendService.LogEvent(SystemEvent.Info(SystemEvent.CreditPayin, "OK. Amount:"+_creditEq.Price.ToString(), "", _eq.Eq.Id));
                     
                 }
                 else
                 {
-                    BackendService.LogEvent(SystemEvent.Error(6000, "ERROR. Amount:"+_creditEq.Price.ToString(), "", _eq.Eq.Id));
+                    BackendService.LogEvent(SystemEvent.Error(SystemEvent.CreditPayin, "ERROR. Amount:"+_creditEq.Price.ToString(), "", _eq.Eq.Id));
                 }
 
                 Device.BeginInvokeOnMainThread(async () => {
