@@ -29,7 +29,7 @@ namespace GarlaDor {
         /// depend on one.
         /// </summary>
         private static string Translate (string key) {
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue (null);
+            return (string)(new TranslateExtension { Text = key }).ProvideValue (null);
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace GarlaDor {
         /// such as "Images.Slider.png".
         /// </summary>
         private static ImageSource ImageResource (string source) {
-            return (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = source }).ProvideValue (null);
+            return (ImageSource)(new ImageResourceExtension { Source = source }).ProvideValue (null);
         }
 
         /// <summary>

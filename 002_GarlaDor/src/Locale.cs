@@ -79,8 +79,7 @@ namespace GarlaDor
             // A new ResourceManager is built on every lookup; the base name must match the
             // embedded resource path.
             var rm = new ResourceManager("GarlaDor.Resources.AppResources", typeof(Locale).GetTypeInfo().Assembly);
-            var result = rm.GetString(key, CI);
-            return result;
+            return rm.GetString(key, CI);
         }
 
         /// <summary>

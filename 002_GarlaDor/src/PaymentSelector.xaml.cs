@@ -395,8 +395,8 @@ namespace GarlaDor
 
             // Starts the label 14 units left of the centre, so the text sits over the centred
             // icon.
-            textAccount.Margin = new Thickness((Width / 2.0) - ((double)14), 0, 0, 0);
-            textCredit.Margin = new Thickness((Width / 2.0) - ((double)14), 0, 0, 0);
+            textAccount.Margin = new Thickness((Width / 2.0) - 14, 0, 0, 0);
+            textCredit.Margin = new Thickness((Width / 2.0) - 14, 0, 0, 0);
 
             // Counts the options that OnAppearing shows, using the same bits and refill rule, so
             // the spacing matches the visible rows.

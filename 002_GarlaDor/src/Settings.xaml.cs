@@ -112,8 +112,7 @@ namespace GarlaDor
                 {
                     // Enum.Parse throws if the stored text is not a PaymentProvider name; it
                     // matches the ToString form written by SetPaymentMethod.
-                    var val = Enum.Parse(typeof(PaymentProvider), pv);
-                    return (PaymentProvider)val;
+                    return (PaymentProvider)Enum.Parse(typeof(PaymentProvider), pv);
                 }
                 else
                 {
@@ -126,8 +125,7 @@ namespace GarlaDor
 
         public static void SetPaymentMethod(PaymentProvider paymentProvider)
         {
-            var value = paymentProvider.ToString();
-            Preferences.Set(DefaultPayment, value);
+            Preferences.Set(DefaultPayment, paymentProvider.ToString());
         }
 
 

@@ -47,11 +47,10 @@ namespace GarlaDor.Equipment
                 {
                     using (StreamReader sr = new StreamReader(response.GetResponseStream()))
                     {
-                        string ss = sr.ReadToEnd();
                         // A false result from ParseProperties is passed straight back. Network and
                         // parsing failures also return false, so callers can't tell the cases
                         // apart.
-                        return eq.ParseProperties(ss);
+                        return eq.ParseProperties(sr.ReadToEnd());
                     }
                 }
             }
@@ -156,8 +155,7 @@ namespace GarlaDor.Equipment
                 {
                     using (StreamReader sr = new StreamReader(response.GetResponseStream()))
                     {
-                        string ss = sr.ReadToEnd();
-                        return ss;
+                        return sr.ReadToEnd();
                     }
                 }
             }
@@ -262,8 +260,7 @@ namespace GarlaDor.Equipment
                 // request is not complete when the response is awaited.
                 using (StreamWriter streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
                 {
-                    var json = JsonConvert.SerializeObject(e);
-                    streamWriter.Write(json);
+                    streamWriter.Write(JsonConvert.SerializeObject(e));
                     streamWriter.Flush();
                     streamWriter.Close();
                 }
@@ -271,7 +268,7 @@ namespace GarlaDor.Equipment
                 using (var response = await httpWebRequest.GetResponseAsync())
                 using (StreamReader read = new StreamReader(response.GetResponseStream()))
                 {
-                    string ss = read.ReadToEnd();
+                    read.ReadToEnd();
                 }
             }
             catch (WebException ex)
@@ -302,8 +299,7 @@ namespace GarlaDor.Equipment
             {
                 using (StreamWriter streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
                 {
-                    var json = jsonDoc.ToString();
-                    streamWriter.Write(json);
+                    streamWriter.Write(jsonDoc.ToString());
                     streamWriter.Flush();
                     streamWriter.Close();
                 }
@@ -311,7 +307,7 @@ namespace GarlaDor.Equipment
                 using (var response = await httpWebRequest.GetResponseAsync())
                 using (StreamReader read = new StreamReader(response.GetResponseStream()))
                 {
-                    string ss = read.ReadToEnd();
+                    read.ReadToEnd();
                 }
             }
             catch (WebException ex)
@@ -353,8 +349,7 @@ namespace GarlaDor.Equipment
                 {
                     using (StreamWriter streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
                     {
-                        var json = jsonDoc.ToString();
-                        streamWriter.Write(json);
+                        streamWriter.Write(jsonDoc.ToString());
                         streamWriter.Flush();
                         streamWriter.Close();
                     }
@@ -366,7 +361,7 @@ namespace GarlaDor.Equipment
                             continue;
                         using (StreamReader read = new StreamReader(httpResponse.GetResponseStream()))
                         {
-                            var ss = read.ReadToEnd();
+                            read.ReadToEnd();
                             return true;
                         }
                     }
@@ -406,8 +401,7 @@ namespace GarlaDor.Equipment
             {
                 using (StreamWriter streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
                 {
-                    var json = jsonDoc.ToString();
-                    streamWriter.Write(json);
+                    streamWriter.Write(jsonDoc.ToString());
                     streamWriter.Flush();
                     streamWriter.Close();
                 }
@@ -415,7 +409,7 @@ namespace GarlaDor.Equipment
                 using (var response = await httpWebRequest.GetResponseAsync())
                 using (StreamReader read = new StreamReader(response.GetResponseStream()))
                 {
-                    string ss = read.ReadToEnd();
+                    read.ReadToEnd();
                 }
             }
             catch (WebException ex)
@@ -451,8 +445,7 @@ namespace GarlaDor.Equipment
             {
                 using (StreamWriter streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
                 {
-                    var json = jsonDoc.ToString();
-                    streamWriter.Write(json);
+                    streamWriter.Write(jsonDoc.ToString());
                     streamWriter.Flush();
                     streamWriter.Close();
                 }
@@ -548,8 +541,7 @@ namespace GarlaDor.Equipment
             {
                 using (StreamWriter streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
                 {
-                    var json = jsonDoc.ToString();
-                    streamWriter.Write(json);
+                    streamWriter.Write(jsonDoc.ToString());
                     streamWriter.Flush();
                     streamWriter.Close();
                 }

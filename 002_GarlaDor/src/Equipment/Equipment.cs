@@ -222,8 +222,7 @@ namespace GarlaDor.Equipment
                 this.ImageClosedLittle = this.ImageLittle;
 
             this.PaymentMethod = (int)obj["equipments"][0]["PaymentMethod"];
-            string equipmentConfig = (string)obj["equipments"][0]["Config"];
-            this.ParseConfig(equipmentConfig);
+            this.ParseConfig((string)obj["equipments"][0]["Config"]);
             decimal price = new decimal((float)obj["equipments"][0]["Price"]);
             this.PriceList = (string)obj["equipments"][0]["PriceList"];
             this.Price = price;
@@ -244,8 +243,7 @@ namespace GarlaDor.Equipment
             if (obj["equipments"][0].ContainsKey("PayLikeMerchantKey") == true)
                 this.PayLikePublicKey = (string)obj["equipments"][0]["PayLikeMerchantKey"];
 
-            decimal count = new decimal((float)obj["equipments"][0]["EquipmentCount"]);
-            this.EquipmentCount = count;
+            this.EquipmentCount = new decimal((float)obj["equipments"][0]["EquipmentCount"]);
             this.OpeningTime = (string)obj["equipments"][0]["OpeningTime"];
             this.ClosingTime = (string)obj["equipments"][0]["ClosingTime"];
             double serverTimeUtc = (double)obj["equipments"][0]["ServerTimeUtc"];
@@ -357,8 +355,7 @@ namespace GarlaDor.Equipment
 
                 case EquipmentType.ClickOnceTime:
                     r.Cmd = EquipmentCommand.ClickOnce;
-                    int Value = (int)(Price / UnitPrice);
-                    r.iVal = PulseHighTime * Value;
+                    r.iVal = PulseHighTime * (int)(Price / UnitPrice);
                     break;
 
                 case EquipmentType.Feedback:

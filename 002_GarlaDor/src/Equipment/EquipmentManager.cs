@@ -101,12 +101,11 @@ namespace GarlaDor.Equipment
             }
 
             // Activate helper thread to wait for BLE update
-            AwaitStatusData data1;
-            data1 = new AwaitStatusData();
-            data1.eq = eq;
-            data1.callback = callback;
+            AwaitStatusData statusData = new AwaitStatusData();
+            statusData.eq = eq;
+            statusData.callback = callback;
 
-            new Thread(new ParameterizedThreadStart(AwaitStatusChange)).Start(data1);
+            new Thread(new ParameterizedThreadStart(AwaitStatusChange)).Start(statusData);
         }
 
         // Establishes or subscribes to the connection..

@@ -213,8 +213,7 @@ namespace GarlaDor.Payment
                 using (var streamWriter = new StreamWriter(webRequest.GetRequestStream()))
                 {
 
-                    string json2 = json.ToString();
-                    streamWriter.Write(json2);
+                    streamWriter.Write(json.ToString());
                     streamWriter.Flush();
                     streamWriter.Close();
                 }

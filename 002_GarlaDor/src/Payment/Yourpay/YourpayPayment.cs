@@ -220,8 +220,7 @@ namespace GarlaDor.Payment.Yourpay
             if (String.IsNullOrEmpty(cardEnding))
             {
                 CreditCard CardDialog = new CreditCard(eq,orderId);
-                bool res = await CardDialog.ShowModal(_app);
-                if (!res)
+                if (!await CardDialog.ShowModal(_app))
                 {
                     resCallback?.Invoke(PaymentResult.Cancelled, orderId, transId, 0, "");
                     return;
