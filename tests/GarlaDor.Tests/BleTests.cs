@@ -147,7 +147,7 @@ namespace GarlaDor.Tests
             Assert.Equal(250, BitConverter.ToInt32(eq.GetSendMoneyRequest(), 24));
         }
 
-        // Issue 9: the service page (hidden in the app's menus) opened on the washer and connected.
+        // The service page (hidden in the app's menus) opened on the washer and connected.
         static HostRunner ServicePage()
         {
             var host = StartWithList();
