@@ -1,5 +1,5 @@
 // Stand-in for the Java side of Spongycastle (org.spongycastle.*), the classes whose members a caller of
-// the 001_Org binding can reach through the stand-in JNI runtime: the constructors, setProvider,
+// the Org binding can reach through the stand-in JNI runtime: the constructors, setProvider,
 // SignerInformationStore over a collection with getSigners, and CMSException. No signature checking:
 // nothing managed can reach CMSSignedData, SignerInformation or a verifier.
 using System.Collections.Generic;

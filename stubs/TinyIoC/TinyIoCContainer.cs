@@ -1,5 +1,5 @@
 // Stand-in for TinyIoC's container (the package's single source file is not part of the app; its
-// enums stay in 002_GarlaDor/src/TinyIoC/TinyIoC.cs): instances registered by type and resolved by
+// enums stay in GarlaDor/src/TinyIoC/TinyIoC.cs): instances registered by type and resolved by
 // that type; resolving an unregistered type fails.
 using System;
 using System.Collections.Generic;

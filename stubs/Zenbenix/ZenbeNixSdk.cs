@@ -1,5 +1,5 @@
 // Stand-in for the Java side of the ZenbeNix AppSwitch SDK (package dk.zenbenix.sdk), reached from the
-// 001_Org binding through the stand-in JNI runtime: the ZenbeNix singleton (init with merchant and
+// Org binding through the stand-in JNI runtime: the ZenbeNix singleton (init with merchant and
 // country, installed check, download and payment intents, handleResult calling the ResultCallback), the
 // Country enum and the model classes. The wallet app the intents go to is WalletApp.cs.
 using System;

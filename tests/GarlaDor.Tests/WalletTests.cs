@@ -8,7 +8,7 @@ using Zenbenix.StandIn;
 
 namespace GarlaDor.Tests
 {
-    // Topping up credit with the wallet app (ZenbeNix SDK through the 001_Org binding and the JNI stand-in).
+    // Topping up credit with the wallet app (ZenbeNix SDK through the Org binding and the JNI stand-in).
     public class WalletTests : IDisposable
     {
         const string Washer = "A00000000001";

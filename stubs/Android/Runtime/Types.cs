@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android's small JNI types: JValue, JniHandleOwnership, IJavaObject, RegisterAttribute,
-// JNINativeWrapper and JavaCollection, as the binding code of 001_Org uses them (see JNIEnv.cs).
+// JNINativeWrapper and JavaCollection, as the binding code of Org uses them (see JNIEnv.cs).
 using System;
 using System.Collections;
 using System.Collections.Generic;
