@@ -325,7 +325,7 @@ namespace Radio
                 return (T)DataSecurity.GetMethod(name, BindingFlags.Public | BindingFlags.Static, parameters).CreateDelegate(typeof(T));
             }
 
-            public static readonly Action<byte[]> Xor = Method<Action<byte[]>>("xor_enc_dec_rypt");
+            public static readonly Action<byte[]> Xor = Method<Action<byte[]>>("xor_encrypt_decrypt");
             public static readonly Func<byte[], int, int, ushort> Crc = Method<Func<byte[], int, int, ushort>>("Crc16Ccitt");
             public static readonly Func<byte[], int, int, ulong, ulong, ulong> Tag = Method<Func<byte[], int, int, ulong, ulong, ulong>>("Tag");
         }

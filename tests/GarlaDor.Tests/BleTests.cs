@@ -92,7 +92,7 @@ namespace GarlaDor.Tests
         {
             var advert = Enumerable.Range(1, 28).Select(i => (byte)i).ToArray();
             var data = (byte[])advert.Clone();
-            DataSecurity.xor_enc_dec_rypt(data);
+            DataSecurity.xor_encrypt_decrypt(data);
             Assert.NotEqual(advert, data);
             var stream = new MemoryStream(data) { Position = 5 };
             DataSecurity.Decode(stream);

@@ -34,7 +34,7 @@ namespace GarlaDor.BLE
         }
 
         // XOR with the pad; applying it twice gives the data back
-        public static void xor_enc_dec_rypt(byte[] data)
+        public static void xor_encrypt_decrypt(byte[] data)
         {
             Init();
             for (int i = 0; i < data.Length; i++)
@@ -47,7 +47,7 @@ namespace GarlaDor.BLE
             var data = new byte[s.Length];
             s.Position = 0;
             s.Read(data, 0, data.Length);
-            xor_enc_dec_rypt(data);
+            xor_encrypt_decrypt(data);
             s.Position = 0;
             s.Write(data, 0, data.Length);
             s.Position = 0;

@@ -91,7 +91,7 @@ namespace GarlaDor.Equipment
 
                 // Encrypt it all
                 var data = ms.ToArray();
-                DataSecurity.xor_enc_dec_rypt(data);
+                DataSecurity.xor_encrypt_decrypt(data);
 
                 // Configure BLE manager
                 BLEManager.Inst.SetAdvData(data);

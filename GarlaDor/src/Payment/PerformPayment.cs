@@ -360,8 +360,8 @@ namespace GarlaDor.Payment
             BackendService.LogEvent(SystemEvent.Info(SystemEvent.PaymentInit, "using "+Provider.ToString(), "", _eq.Eq.Id));
 
             SetBusy?.Invoke(true, lang.Native("ProcessingPayment"), "", false);
-            // The payment runs asynchronously and its result arrives in PaymentResultCallb.
-            PaymentProxy.PerformPayment(Provider, _eq.Eq, PaymentResultCallb);
+            // The payment runs asynchronously and its result arrives in PayNowResult.
+            PaymentProxy.PerformPayment(Provider, _eq.Eq, PayNowResult);
             //Just wait for the call back.
 
             return true;
@@ -371,7 +371,7 @@ namespace GarlaDor.Payment
         /// Declared async void because it is a callback. Exceptions thrown here cannot be seen by
         /// the caller of DoPayment.
         /// </summary>
-        private async void PaymentResultCallb(PaymentResult result, string orderId, string transId, decimal fee, string msg)
+        private async void PayNowResult(PaymentResult result, string orderId, string transId, decimal fee, string msg)
         {
             if (result == PaymentResult.Cancelled)
             {
